@@ -1,0 +1,234 @@
+using System;
+using System.Linq;
+using System.Net;
+using System.Net.NetworkInformation;
+using System.Net.Sockets;
+using System.Text;
+using System.Threading;
+using System.Threading.Tasks;
+using System.Windows;
+using System.Windows.Controls;
+
+namespace Network
+{
+    /// <summary>
+    /// Sends one payload repeatedly, once per second, until Stop. Receive and Log are raised from
+    /// inside the send loop.
+    /// </summary>
+    class UdpSender :IProgress<string>
+    {
+        CancellationTokenSource source = null;
+
+        string ipAddress;
+        string localIPAddress;
+        int port;
+        int ttl;
+        int interfaceIndex;
+
+        Encoding enc = Encoding.Default;
+        
+        public event EventHandler<string> Receive;
+        public event EventHandler<string> ReceiveThreadSave;
+        public event EventHandler<string> Log;
+
+        public string IpAddress { get => ipAddress; set => ipAddress = value; }
+        public string LocalIPAddress { get => localIPAddress; set => localIPAddress = value; }
+        public int Port { get => port; set => port = value; }
+        public int TTL { get => ttl; set => ttl = value; }
+        public int ifaceIndex { get => interfaceIndex; set => interfaceIndex = value; }
+        public Encoding SetEncoding { get => enc; set => enc = value; }
+
+        public UdpSender()
+        {
+        }
+
+        public UdpSender(int port, string ipAddress = "")
+        {
+            this.port = port;
+            this.ipAddress = ipAddress;
+        }
+
+        public void Stop()
+        {
+            // Call only after a Send has started; until then source is null.
+            source.Cancel();
+        }
+
+        public void Send(string data)
+        {
+            byte[] sendBytes = Encoding.UTF8.GetBytes(data);
+            Send(sendBytes);
+        }
+
+        public void Send(byte[] data)
+        {
+            // Each Send replaces source, so Stop cancels only the most recently started loop.
+            // Earlier loops keep sending.
+            source = new CancellationTokenSource();
+
+            Task task = StartSender(data, this, source.Token);
+        }
+
+        public void Send(string data, string ipAddress, int port)
+        {
+            byte[] sendBytes = Encoding.UTF8.GetBytes(data);
+            Send(sendBytes, ipAddress, port);
+        }
+                
+        public async void Send(byte[] data, string ipAddress, int port)
+        {
+            source = new CancellationTokenSource();
+
+            this.IpAddress = ipAddress;
+            this.Port = port;
+                        
+            await StartSender(data, this, source.Token);
+        }
+        
+        private async Task StartSender(byte[] data, IProgress<string> progress, CancellationToken token)
+        {
+            // ipAddress must be non-null, because Regex.IsMatch throws on null input.
+            if (isValid(ipAddress) == false)
+            {
+                MessageBox.Show("IP Address Error.");
+                return;
+            }
+
+            UdpClient sender = new UdpClient();
+
+            // Binding to port 0 fixes the source address and lets the OS pick the source port.
+            if (LocalIPAddress != "" && LocalIPAddress != null)
+                sender.Client.Bind(new IPEndPoint(IPAddress.Parse(LocalIPAddress), 0));
+
+            // Every local IPv4 address sets the multicast interface and TTL in turn. The last
+            // matching interface is the one that stays in effect.
+            foreach (var item in IPGlobalProperties.GetIPGlobalProperties().GetUnicastAddresses())
+            {
+                if (item.Address.AddressFamily == AddressFamily.InterNetwork)
+                {
+                    foreach (NetworkInterface networkInterface in NetworkInterface.GetAllNetworkInterfaces())
+                    {
+                        foreach (var ipInformation in networkInterface.GetIPProperties().UnicastAddresses)
+                        {
+                            if (ipInformation.Address.AddressFamily != AddressFamily.InterNetwork)
+                                continue;
+
+                            if (ipInformation.Address.ToString() == item.Address.ToString())
+                            {
+                                //멀티 캐스트로 송신할 인터페이스를 설정
+                                IPv4InterfaceProperties IPv4Properties = networkInterface.GetIPProperties().GetIPv4Properties();
+                                // An IP_MULTICAST_IF value whose first octet is 0 is read as an
+                                // interface index in network byte order. For example, index 5
+                                // becomes 0x05000000, which is laid out in memory as 0.0.0.5.
+                                ifaceIndex = IPAddress.HostToNetworkOrder(IPv4Properties.Index);
+                                sender.Client.SetSocketOption(SocketOptionLevel.IP, SocketOptionName.MulticastInterface, ifaceIndex);
+                                // This applies only to multicast datagrams. Unicast sends keep the
+                                // default TTL.
+                                sender.Client.SetSocketOption(SocketOptionLevel.IP, SocketOptionName.MulticastTimeToLive, TTL);
+                            }
+                        }
+                    }
+                }
+            }
+
+            IPEndPoint hostEndPoint = new IPEndPoint(IPAddress.Parse(ipAddress), port);
+            while (true)
+            {
+                // Cancellation is checked once per pass, so Stop can take up to the one-second
+                // delay plus one send to take effect.
+                if (token.IsCancellationRequested)
+                {
+                    Log(this, "Cancel Task");
+                    break;
+                }
+                
+                // After ConfigureAwait(false), Receive and Log run off the UI thread. Both are
+                // invoked without a null check, so they need subscribers.
+                int bytes = await sender.SendAsync(data, data.Length, hostEndPoint).ConfigureAwait(false);
+                // Echoes the sent payload decoded as UTF-8, whatever SetEncoding holds.
+                Receive(this, Encoding.UTF8.GetString(data));
+                // The number logged is the byte count returned by SendAsync, not a rate.
+                Log(this, string.Format("{0} Packet Send, Hz -> {1}",DateTime.Now.ToString("HH:mm:ss.fff"),bytes));
+
+                // Blocks the current pool thread for the one-second interval.
+                Task.Delay(1000).Wait();
+            }
+
+            sender.Close();
+            sender.Dispose();
+        }
+
+        /// <summary>
+        /// One-shot send on a new client, with no local bind and no TTL. Being async void, its
+        /// exceptions cannot be awaited by the caller.
+        /// </summary>
+        public static async void SendData(string data, string IpAddress, int Port)
+        {
+            UdpClient sender = new UdpClient();
+            IPEndPoint hostEndPoint = new IPEndPoint(IPAddress.Parse(IpAddress), Port);
+
+            byte[] sendBytes = Encoding.UTF8.GetBytes(data);
+            
+            int bytes = await sender.SendAsync(sendBytes, sendBytes.Length, hostEndPoint);
+            
+            sender.Close();
+            sender.Dispose();
+        }
+
+        public static async void SendData(byte[] sendBytes, string IpAddress, int Port)
+        {
+            UdpClient sender = new UdpClient();
+            IPEndPoint hostEndPoint = new IPEndPoint(IPAddress.Parse(IpAddress), Port);
+
+            int bytes = await sender.SendAsync(sendBytes, sendBytes.Length, hostEndPoint);
+
+            sender.Close();
+            sender.Dispose();
+        }
+
+        public static bool isValid(string ip)
+        {
+            // https://stackoverflow.com/questions/11412956/what-is-the-best-way-to-validate-ip-address
+            bool isValid = false;
+            isValid = System.Text.RegularExpressions.Regex.IsMatch(ip, @"^([01]?[0-9]?[0-9]|2[0-4][0-9]|25[0-5])\.([01]?[0-9]?[0-9]|2[0-4][0-9]|25[0-5])\.([01]?[0-9]?[0-9]|2[0-4][0-9]|25[0-5])\.([01]?[0-9]?[0-9]|2[0-4][0-9]|25[0-5])$");
+            return isValid;
+        }
+
+        protected virtual void OnReceive(string value)
+        {
+            EventHandler<string> handler = this.Receive;
+            if (handler != null)
+                handler(this, value);
+        }
+
+        /// <summary>
+        /// Dispatcher.Invoke runs the handler on the UI thread and blocks the caller until it
+        /// returns.
+        /// </summary>
+        protected virtual void OnReceiveThreadSave(string value)
+        {
+            EventHandler<string> handler = this.ReceiveThreadSave;
+            if (handler != null)
+                Application.Current.Dispatcher.Invoke((Action)(() =>
+                {
+                    handler(this, value);
+                }));
+        }
+        
+        /// <summary>
+        /// Forwards progress text unchanged to Log.
+        /// </summary>
+        public void Report(string value)
+        {
+            if (this.Log != null)
+                this.Log(this, value);
+        }
+
+        protected virtual void OnLog(string info)
+        {
+            EventHandler<string> handler = this.Log;
+            if (handler != null)
+                handler(this, info);
+        }
+    }
+}

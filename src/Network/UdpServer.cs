@@ -1,0 +1,191 @@
+using System;
+using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Text;
+using System.Threading;
+using System.Threading.Tasks;
+using System.Windows;
+using System.Windows.Controls;
+
+namespace Network
+{
+    static class TaskExtension
+    {
+        /// <summary>
+        /// Stops waiting when the token fires and throws OperationCanceledException. The wrapped
+        /// task itself keeps running. If the task finishes first, its result or fault comes through
+        /// the final await.
+        /// </summary>
+        public static async Task<T> WithCancellation<T>(this Task<T> task, CancellationToken cancellationToken)
+        {
+            var tcs = new TaskCompletionSource<object>();
+            using (cancellationToken.Register(s => ((TaskCompletionSource<object>)s).TrySetResult(null), tcs))
+                if (task != await Task.WhenAny(task, tcs.Task))
+                    throw new OperationCanceledException(cancellationToken);
+            return await task;
+        }
+    }
+
+    /// <summary>
+    /// Listens on Port and passes on only datagrams from IpAddress whose length is exactly
+    /// BufferSize.
+    /// </summary>
+    class UdpServer : IProgress<UdpServer.ResultEventArgs>
+    {
+        CancellationTokenSource source = null;
+
+        string ipAddress;
+        int port;
+        int buffersize;
+        int ttl;
+        string multicastAddress;
+
+        Encoding enc = Encoding.Default;
+
+        public class ResultEventArgs : EventArgs
+        {
+            string iPAddress;
+            string data;
+            byte[] byteData;
+
+            public string IPAddress { get => iPAddress; set => iPAddress = value; }
+            public string Data { get => data; set => data = value; }
+            public byte[] ByteData { get => byteData; set => byteData = value; }
+        }
+
+        public event EventHandler<ResultEventArgs> Receive;
+        public event EventHandler<ResultEventArgs> ReceiveThreadSave;
+        public event EventHandler<string> Log;
+
+        public string IpAddress { get => ipAddress; set => ipAddress = value; }
+        public int Port { get => port; set => port = value; }
+        public int BufferSize { get => buffersize; set => buffersize = value; }
+        public int TTL { get => ttl; set => ttl = value; }
+        public string MulticastAddress { get => multicastAddress; set => multicastAddress = value; }
+        public Encoding SetEncoding { get => enc; set => enc = value; }
+
+        public UdpServer(int port, string ipAddress = "")
+        {
+            this.port = port;
+            this.ipAddress = ipAddress;
+        }
+
+        public void Stop()
+        {
+            // Call only after Start; until then source is null.
+            source.Cancel();
+        }
+
+        public async void Start()
+        {
+            source = new CancellationTokenSource();
+
+            //여기서 error가 발생해도 잡아낼수가 없다.
+            //async void Task의 특징이다.
+            Task task = StartListener(this, source.Token);
+            await task;
+        }
+        
+        private async Task StartListener(IProgress<ResultEventArgs> progress, CancellationToken token)
+        {
+            if (isValid(ipAddress) == false)
+            {
+                MessageBox.Show("IP Address Error.");
+                return;
+            }
+            // MulticastAddress must be set to a dotted IPv4 address, or the listener never starts.
+            if (isValid(multicastAddress) == false)
+            {
+                MessageBox.Show("MulitCast IP Address Error.");
+                return;
+            }
+
+            // Binds to any local address on Port. The constructor throws if the port is already
+            // taken.
+            var listener = new UdpClient(port);
+            while (true)
+            {
+                if (token.IsCancellationRequested)
+                {
+                    Log(this, "Cancel Task");
+                    break;
+                }
+
+                UdpReceiveResult receivedResults;
+                try
+                {
+                    // Cancelling while a receive is pending ends here, so the loop exits and the
+                    // socket is closed.
+                    receivedResults = await listener.ReceiveAsync().WithCancellation(token);
+                }
+                catch (OperationCanceledException)
+                {
+                    break;
+                }
+
+                if ( ipAddress.Equals(receivedResults.RemoteEndPoint.Address.ToString()) == false)
+                    continue;
+
+                ResultEventArgs args = new ResultEventArgs();
+
+                // With BufferSize left at 0, only empty datagrams get through.
+                if (receivedResults.Buffer.Length != buffersize)
+                {
+                    continue;
+                }
+
+                args.ByteData = receivedResults.Buffer;
+                // Decoded as UTF-8, whatever SetEncoding holds.
+                args.Data = Encoding.UTF8.GetString(receivedResults.Buffer);
+                args.IPAddress = receivedResults.RemoteEndPoint.Address.ToString();
+
+                // Receive is invoked without a null check, so it needs a subscriber.
+                Receive(this, args);
+            }
+
+            listener.Close();
+            listener.Dispose();
+        }
+
+        public static bool isValid(string ip)
+        {
+            // https://stackoverflow.com/questions/11412956/what-is-the-best-way-to-validate-ip-address
+            bool isValid = false;
+            isValid = System.Text.RegularExpressions.Regex.IsMatch(ip, @"^([01]?[0-9]?[0-9]|2[0-4][0-9]|25[0-5])\.([01]?[0-9]?[0-9]|2[0-4][0-9]|25[0-5])\.([01]?[0-9]?[0-9]|2[0-4][0-9]|25[0-5])\.([01]?[0-9]?[0-9]|2[0-4][0-9]|25[0-5])$");
+            return isValid;
+        }
+
+        protected virtual void OnReceive(ResultEventArgs value)
+        {
+            EventHandler<ResultEventArgs> handler = this.Receive;
+            if (handler != null)
+                handler(this, value);
+        }
+        
+        protected virtual void OnReceiveThreadSave(ResultEventArgs value)
+        {
+            EventHandler<ResultEventArgs> handler = this.ReceiveThreadSave;
+            if (handler != null)
+                Application.Current.Dispatcher.Invoke((Action)(() =>
+                {
+                    handler(this, value);
+                }));
+        }
+        /// <summary>
+        /// Logs the fixed text "Report"; the args are not included.
+        /// </summary>
+        public void Report(ResultEventArgs value)
+        {
+            if (this.Log != null)
+                this.Log(this, "Report");
+        }
+        protected virtual void OnLog(string info)
+        {
+            EventHandler<string> handler = this.Log;
+            if (handler != null)
+                handler(this, info);
+        }
+
+    }
+}
