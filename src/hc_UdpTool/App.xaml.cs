@@ -1,0 +1,8 @@
+using System.Windows;
+
+namespace hc_UdpTool
+{
+    public partial class App : Application
+    {
+    }
+}
