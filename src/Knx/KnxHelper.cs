@@ -39,7 +39,7 @@ namespace Knx
 
             // Top five bits of the first byte give the main group.
             mainGroup = Convert.ToByte(byteAddress[0] >> 3);
-            middleGroup = Convert.ToByte(byteAddress[0] << 5);
+            middleGroup = Convert.ToByte((byteAddress[0] << 5) & 0xFF);
             middleGroup = Convert.ToByte(middleGroup >> 5);
             subGroup = byteAddress[1];
 
@@ -51,7 +51,7 @@ namespace Knx
             Byte mainGroup, middleGroup, subGroup;
 
             mainGroup = Convert.ToByte(byte1 >> 3);
-            middleGroup = Convert.ToByte(byte1 << 5);
+            middleGroup = Convert.ToByte((byte1 << 5) & 0xFF);
             middleGroup = Convert.ToByte(middleGroup >> 5);
             subGroup = byte2;
 
@@ -88,7 +88,7 @@ namespace Knx
             Byte area, line, device;
 
             area = Convert.ToByte(byteAddress[0] >> 4);
-            line = Convert.ToByte(byteAddress[0] << 4);
+            line = Convert.ToByte((byteAddress[0] << 4) & 0xFF);
             line = Convert.ToByte(line >> 4);
             device = byteAddress[1];
 
@@ -99,7 +99,7 @@ namespace Knx
             Byte area, line, device;
 
             area = Convert.ToByte(byte1 >> 4);
-            line = Convert.ToByte(byte1 << 4);
+            line = Convert.ToByte((byte1 << 4) & 0xFF);
             line = Convert.ToByte(line >> 4);
             device = byte2;
 

@@ -46,7 +46,7 @@ namespace Knx
         /// </summary>
         public static KnxRead ReadToKnxRead(byte[] data)
         {
-            KnxDatagram knxData = Read(data);
+            KnxNetIpFrame knxData = Read(data);
             // The fixed part ends at byte 16 + n, so a shorter frame throws here instead of
             // failing on an index below.
             EnsureLength(data, 17 + knxData.AdditionalInfo.Length);
@@ -89,10 +89,10 @@ namespace Knx
         /// <summary>
         /// Checks only the 6 header bytes, so it accepts frames that are too short for Read.
         /// </summary>
-        public static KnxDatagram ReadHeader(byte[] data)
+        public static KnxNetIpFrame ReadHeader(byte[] data)
         {
             EnsureLength(data, 6);
-            return new KnxDatagram()
+            return new KnxNetIpFrame()
             {               
                 HeaderLenght = data[0],
                 KnxVersion = data[1],
@@ -103,7 +103,7 @@ namespace Knx
             };
         }
 
-        public static KnxDatagram Read(byte[] data)
+        public static KnxNetIpFrame Read(byte[] data)
         {
             EnsureLength(data, 8);
             // Bytes 4 and 5 form a big-endian length: 0x00, 0x15 gives 21, which declares 13 body
@@ -111,7 +111,7 @@ namespace Knx
             ushort lenght = (ushort)((data[4] << 8) + data[5]); // total lenght của k dữ liệu
             // The body size is clamped at zero, so a declared length under 8 gives an empty array
             // rather than a negative size.
-            var c = new KnxDatagram
+            var c = new KnxNetIpFrame
             {
                 HeaderLenght = data[0],
                 KnxVersion = data[1],
@@ -124,6 +124,8 @@ namespace Knx
                 KnxConnectionHeaderCode = (Knx_Connection_Header)data[7],
 
                 BodyData = new byte[Math.Max(lenght - 8, 0)],
+
+                AdditionalInfo = data.Skip(8).Take(data[7]).ToArray(),
             };
 
 
