@@ -18,7 +18,7 @@ namespace hc_UdpTool
         {
             // GroupBy keeps the order in which keys first appear, so sorting first yields main
             // groups in name order. The same holds for the middle groups below.
-            var orderList = list.OrderBy(claim => claim.MainGroupName).GroupBy(claim => claim.MainGroupName).ToList();
+            var orderList = list.OrderBy(claim => claim.NameMainGroup).GroupBy(claim => claim.NameMainGroup).ToList();
 
             var listMainGroup = new System.Collections.ObjectModel.ObservableCollection<MainGroup>();
 
@@ -29,17 +29,17 @@ namespace hc_UdpTool
                     Name = claim.Key,
                 };
 
-                var orderList2 = claim.OrderBy(claim2 => claim2.MiddleGroupName).GroupBy(claim2 => claim2.MiddleGroupName).ToList();
+                var orderList2 = claim.OrderBy(claim2 => claim2.NameMiddleGroup).GroupBy(claim2 => claim2.NameMiddleGroup).ToList();
 
                 foreach (var item in orderList2)
                 {
                     var middleGroup = new MiddleGroup(item.Key);
 
-                    middleGroup.ListSubGroup = new System.Collections.ObjectModel.ObservableCollection<SubGroup>(item.OrderBy(x => x.Address).ToList().Select(x => new SubGroup
+                    middleGroup.ListSubGroup = new System.Collections.ObjectModel.ObservableCollection<SubGroup>(item.OrderBy(x => x.GroupAddress).ToList().Select(x => new SubGroup
                     {
-                        Address = x.Address,
+                        Address = x.GroupAddress,
                         DataType = x.DataType,
-                        Name = x.Name,
+                        Name = x.NameSubGroup,
                         Prio = x.Prio,
 
                     }).ToList());
@@ -201,6 +201,7 @@ namespace hc_UdpTool
             set
             {
                 _isChecked = value;
+                RaisePropertyChanged("IsChecked");
             }
         }
 
@@ -237,6 +238,7 @@ namespace hc_UdpTool
             set
             {
                 _isChecked = value;
+                RaisePropertyChanged("IsChecked");
             }
         }
 
@@ -262,6 +264,7 @@ namespace hc_UdpTool
             set
             {
                 _isChecked = value;
+                RaisePropertyChanged("IsChecked");
             }
         }
         public bool Selected { get => _selected; set => _selected = value;}

@@ -507,9 +507,8 @@ namespace hc_UdpTool.Knx
                     // catch then aborts the import.
                     asseblerItem.DataType2 = FindEisType(fileData, types);
 
-                    // The part of the Id after the first underscore must parse as an integer, or
-                    // this throws.
-                    var dptText = int.Parse(asseblerItem.DataType2.Id.Split('_')[1]);
+                    // The subtype number of the type, e.g. 1 for DPT_Switch (1.001).
+                    var dptText = asseblerItem.DataType2.Number;
                     // Example texts: 5 gives "DPT-1.005", 10 gives "DPT-5.010", 102 gives
                     // "DPT-20.102".
                     if (dptText <= 6)
