@@ -69,6 +69,21 @@ namespace Network
             Task task = StartSender(data, this, source.Token);
         }
 
+        /// <summary>
+        /// Sends the text once, as one datagram, from the interface's address when one is given.
+        /// A malformed address, port or hex text throws.
+        /// </summary>
+        public void Send(string data, HexWay hexWay, string ipAddress, string port, NetworkInterfaceItem networkInterface)
+        {
+            byte[] sendBytes = hexWay.GetBytes(data);
+            using (UdpClient sender = new UdpClient())
+            {
+                if (networkInterface != null)
+                    sender.Client.Bind(new IPEndPoint(IPAddress.Parse(networkInterface.IPv4), 0));
+                sender.Send(sendBytes, sendBytes.Length, new IPEndPoint(IPAddress.Parse(hc_UdpTool.MyIP.UserValue2IP(ipAddress)), Convert.ToInt32(port)));
+            }
+        }
+
         public void Send(string data, string ipAddress, int port)
         {
             byte[] sendBytes = Encoding.UTF8.GetBytes(data);

@@ -36,6 +36,30 @@ namespace hc_UdpTool
         public UcUdpSender()
         {
             InitializeComponent();
+
+            timer1 = new DispatcherTimer();
+            timer1.Tick += Timer1_Tick;
+            timer2 = new DispatcherTimer();
+            timer2.Tick += Timer2_Tick;
+            timer3 = new DispatcherTimer();
+            timer3.Tick += Timer3_Tick;
+            timer4 = new DispatcherTimer();
+            timer4.Tick += Timer4_Tick;
+            txt_SenderReplay_Sec.Text = "1";
+
+            // Red is the idle state Btn_Click_SenderSend compares with.
+            Btn_Send1.Background = Brushes.Red;
+            Btn_Send2.Background = Brushes.Red;
+            Btn_Send3.Background = Brushes.Red;
+            Btn_Send4.Background = Brushes.Red;
+
+            // Item 0 stands for any interface; SendUDP passes null for it.
+            ComboBox_SelectNetworkInterfaceSend.Items.Add("0.0.0.0");
+            foreach (var networkInterface in Helper.NetworkInterfaceInfo.GetNetworkInterface().Where(item => item.IPv4 != string.Empty))
+                ComboBox_SelectNetworkInterfaceSend.Items.Add(new Network.NetworkInterfaceItem(networkInterface.Name, networkInterface.IPv4));
+            ComboBox_SelectNetworkInterfaceSend.SelectedIndex = 0;
+
+            Radio_ASCII.IsChecked = true;
         }
 
         /// <summary>
@@ -95,6 +119,8 @@ namespace hc_UdpTool
                         sendtxt1 = SendList.Text;
 
                         SendUDP(sendtxt1);
+                        if (Check_Replay1.IsChecked == true)
+                            timer1.Start();
 
                         btn_send.Background = Brushes.YellowGreen;//подняли флаг, чтобы в производном окне знали, что +- новые ответы добавятся в List
                         btnScanIconPlay1.Visibility = Visibility.Visible;
@@ -106,6 +132,8 @@ namespace hc_UdpTool
                         sendtxt2 = SendList.Text;
 
                         SendUDP(sendtxt2);
+                        if (Check_Replay2.IsChecked == true)
+                            timer2.Start();
 
                         btn_send.Background = Brushes.YellowGreen;//подняли флаг, чтобы в производном окне знали, что +- новые ответы добавятся в List
                         btnScanIconPlay2.Visibility = Visibility.Visible;
@@ -117,6 +145,8 @@ namespace hc_UdpTool
                         sendtxt3 = SendList.Text;
 
                         SendUDP(sendtxt3);
+                        if (Check_Replay3.IsChecked == true)
+                            timer3.Start();
 
                         btn_send.Background = Brushes.YellowGreen;//подняли флаг, чтобы в производном окне знали, что +- новые ответы добавятся в List
                         btnScanIconPlay3.Visibility = Visibility.Visible;
@@ -128,6 +158,8 @@ namespace hc_UdpTool
                         sendtxt4 = SendList.Text;
 
                         SendUDP(sendtxt4);
+                        if (Check_Replay4.IsChecked == true)
+                            timer4.Start();
 
                         btn_send.Background = Brushes.YellowGreen;//подняли флаг, чтобы в производном окне знали, что +- новые ответы добавятся в List
                         btnScanIconPlay4.Visibility = Visibility.Visible;
@@ -138,7 +170,8 @@ namespace hc_UdpTool
             else//выставили флаг прекращения передачи
             {
                 // Only the clicked button turns Red, but the icons of all four slots switch to
-                // stopped.
+                // stopped, and every replay stops.
+                ResetSendState();
                 btn_send.Background = Brushes.Red;//подняли флаг, чтобы в производном окне знали, что +- новые ответы добавятся в List
                 btnScanIconPlay1.Visibility = Visibility.Collapsed;
                 btnScanIconStop1.Visibility = Visibility.Visible;
@@ -162,21 +195,24 @@ namespace hc_UdpTool
             {
                 udpsender = new Network.UdpSender();
             }
-            this.udpsender.Send(sendtxt, new Network.HexWay(LastInputFormat == InputFormat.ASCII), txt_Sender_IPAddress.Text, txt_Sender_Port.Text,
-                this.ComboBox_SelectNetworkInterfaceSend.SelectedIndex == 0 ? (Network.NetworkInterfaceItem)null : (Network.NetworkInterfaceItem)this.ComboBox_SelectNetworkInterfaceSend.SelectedItem);
+            try
+            {
+                this.udpsender.Send(sendtxt, new Network.HexWay(LastInputFormat == InputFormat.ASCII), txt_Sender_IPAddress.Text, txt_Sender_Port.Text,
+                    this.ComboBox_SelectNetworkInterfaceSend.SelectedIndex == 0 ? (Network.NetworkInterfaceItem)null : (Network.NetworkInterfaceItem)this.ComboBox_SelectNetworkInterfaceSend.SelectedItem);
+            }
+            catch (Exception ex)
+            {
+                Log.Add("send failed: " + ex.Message);
+            }
         }
 
         /// <summary>
         /// Parses pairs of hex digits, e.g. "0A1F" gives {0x0A, 0x1F}, and "" gives an empty array.
-        /// An odd length makes Substring throw ArgumentOutOfRangeException on the last pair.
-        /// Non-hex digits throw FormatException.
+        /// Null when the text is not hex-digit pairs.
         /// </summary>
         public byte[] StringToByteArray(string hex)
         {
-            return Enumerable.Range(0, hex.Length)
-                             .Where(x => x % 2 == 0)
-                             .Select(x => Convert.ToByte(hex.Substring(x, 2), 16))
-                             .ToArray();
+            return NetworkInterfaceItemNetCertification.StringToByteArray(hex);
         }
 
         private void btn_Click_CopyList(object sender, RoutedEventArgs e)
@@ -230,12 +266,14 @@ namespace hc_UdpTool
                 return;
             if (sender.GetType() == typeof(RadioButton) && ((RadioButton)sender).Name == "Radio_ASCII")
             {
+                LastInputFormat = InputFormat.ASCII;
                 ComboboxItemToASCIIandHEX(ComboSendList1, true);
                 ComboboxItemToASCIIandHEX(ComboSendList2, true);
                 ComboboxItemToASCIIandHEX(ComboSendList3, true);
             }
             else if (sender.GetType() == typeof(RadioButton) && ((RadioButton)sender).Name == "Radio_HEX")
             {
+                LastInputFormat = InputFormat.HEX;
                 ComboboxItemToASCIIandHEX(ComboSendList1, false);
                 ComboboxItemToASCIIandHEX(ComboSendList2, false);
                 ComboboxItemToASCIIandHEX(ComboSendList3, false);
@@ -296,8 +334,18 @@ namespace hc_UdpTool
         {
         }
 
+        /// <summary>
+        /// The replay interval of all four slots, in seconds; text that is not a positive number
+        /// keeps the last one.
+        /// </summary>
         private void txt_SenderReplay_Sec_TextChanged(object sender, TextChangedEventArgs e)
         {
+            if (!double.TryParse(txt_SenderReplay_Sec.Text, out double seconds) || seconds <= 0)
+                return;
+            timer1.Interval = TimeSpan.FromSeconds(seconds);
+            timer2.Interval = TimeSpan.FromSeconds(seconds);
+            timer3.Interval = TimeSpan.FromSeconds(seconds);
+            timer4.Interval = TimeSpan.FromSeconds(seconds);
         }
 
         private void click_Replay_Checked(object sender, RoutedEventArgs e)
@@ -313,22 +361,30 @@ namespace hc_UdpTool
 
         private void Timer1_Tick(object sender, EventArgs e)
         {
+            SendUDP(sendtxt1);
         }
 
         private void Timer2_Tick(object sender, EventArgs e)
         {
+            SendUDP(sendtxt2);
         }
 
         private void Timer3_Tick(object sender, EventArgs e)
         {
+            SendUDP(sendtxt3);
         }
 
         private void Timer4_Tick(object sender, EventArgs e)
         {
+            SendUDP(sendtxt4);
         }
 
         private void ResetSendState()
         {
+            timer1.Stop();
+            timer2.Stop();
+            timer3.Stop();
+            timer4.Stop();
         }
     }
 }
