@@ -31,9 +31,14 @@ namespace Network
     /// Listens on Port and passes on only datagrams from IpAddress whose length is exactly
     /// BufferSize.
     /// </summary>
-    class UdpServer : IProgress<UdpServer.ResultEventArgs>
+    class UdpServer : BaseUdpTcpServer, IProgress<UdpServer.ResultEventArgs>
     {
         CancellationTokenSource source = null;
+
+        /// <summary>
+        /// Opened by InitializeListener; while it is null, Start runs StartListener.
+        /// </summary>
+        UdpClient socket;
 
         string ipAddress;
         int port;
@@ -54,6 +59,9 @@ namespace Network
             public byte[] ByteData { get => byteData; set => byteData = value; }
         }
 
+        public delegate void ResultEventHandler(object sender, ResultEventArgs e);
+        public event ResultEventHandler ResultEvent;
+
         public event EventHandler<ResultEventArgs> Receive;
         public event EventHandler<ResultEventArgs> ReceiveThreadSave;
         public event EventHandler<string> Log;
@@ -71,10 +79,46 @@ namespace Network
             this.ipAddress = ipAddress;
         }
 
+        public UdpServer(string ipAddress)
+        {
+            this.ipAddress = ipAddress;
+        }
+
+        /// <summary>
+        /// Opens the socket on SourceAddress:ListenPort with the param's options and joins the
+        /// multicast group on that interface when MulticastEnable is set. False, with the reason
+        /// raised as ErrorMsgEvent, when the socket can't be opened.
+        /// </summary>
+        public bool InitializeListener(ListenerParamSet param)
+        {
+            var udp = new UdpClient(AddressFamily.InterNetwork);
+            try
+            {
+                udp.Client.SetSocketOption(SocketOptionLevel.Socket, SocketOptionName.ReuseAddress, param.ReuseAddress);
+                udp.Client.ReceiveTimeout = param.ReceiveTimeout;
+                udp.Client.ReceiveBufferSize = param.ReceiveBufferSize;
+                udp.Client.SendTimeout = param.SendTimeout;
+                udp.Client.SendBufferSize = param.SendBufferSize;
+                udp.Client.Bind(new IPEndPoint(IPAddress.Parse(param.SourceAddress), param.ListenPort));
+                if (param.MulticastEnable)
+                    udp.JoinMulticastGroup(IPAddress.Parse(param.MulticastAddress), IPAddress.Parse(param.SourceAddress));
+            }
+            catch (Exception ex)
+            {
+                udp.Close();
+                OnErrorMsg(ex.Message);
+                return false;
+            }
+            socket = udp;
+            return true;
+        }
+
         public void Stop()
         {
             // Call only after Start; until then source is null.
             source.Cancel();
+            socket?.Close();
+            socket = null;
         }
 
         public async void Start()
@@ -83,8 +127,37 @@ namespace Network
 
             //여기서 error가 발생해도 잡아낼수가 없다.
             //async void Task의 특징이다.
-            Task task = StartListener(this, source.Token);
+            Task task = socket != null ? ReceiveListener(socket, source.Token) : StartListener(this, source.Token);
             await task;
+        }
+
+        /// <summary>
+        /// Raises ResultEvent for every datagram on the socket until Stop. The awaits keep the
+        /// caller's context, so the event is raised on the thread that called Start.
+        /// </summary>
+        private async Task ReceiveListener(UdpClient udp, CancellationToken token)
+        {
+            while (true)
+            {
+                UdpReceiveResult receivedResults;
+                try
+                {
+                    receivedResults = await udp.ReceiveAsync(token);
+                }
+                catch (Exception ex)
+                {
+                    if (!token.IsCancellationRequested)
+                        OnErrorMsg(ex.Message);
+                    break;
+                }
+
+                ResultEvent?.Invoke(this, new ResultEventArgs()
+                {
+                    IPAddress = receivedResults.RemoteEndPoint.Address.ToString(),
+                    Data = Encoding.UTF8.GetString(receivedResults.Buffer),
+                    ByteData = receivedResults.Buffer,
+                });
+            }
         }
         
         private async Task StartListener(IProgress<ResultEventArgs> progress, CancellationToken token)

@@ -16,6 +16,7 @@ namespace hc_UdpTool
         /// </summary>
         private void Window_Closing(object sender, CancelEventArgs e)
         {
+            ucUdpListener.Dispose();
         }
     }
 }

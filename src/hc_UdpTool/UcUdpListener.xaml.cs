@@ -11,6 +11,7 @@ using System.Windows.Documents;
 using System.Windows.Input;
 using System.Windows.Media;
 using System.Windows.Threading;
+using Network;
 
 namespace hc_UdpTool
 {
@@ -29,6 +30,18 @@ namespace hc_UdpTool
         public UcUdpListener()
         {
             InitializeComponent();
+
+            brushBtnDefault = Brushes.LightGray;
+            brushBtnActive = Brushes.YellowGreen;
+            btnRecv_Start.Background = brushBtnDefault;
+
+            lstView.ItemsSource = new ObservableCollection<Network.ListBoxInputStruct>();
+
+            // 0.0.0.0 listens on every interface.
+            ComboBox_SelectNetworkInterfaceReceiv.Items.Add("0.0.0.0");
+            foreach (var networkInterface in Helper.NetworkInterfaceInfo.GetNetworkInterface().Where(item => item.IPv4 != string.Empty))
+                ComboBox_SelectNetworkInterfaceReceiv.Items.Add(networkInterface.IPv4);
+            ComboBox_SelectNetworkInterfaceReceiv.SelectedIndex = 0;
         }
 
         /// <summary>
@@ -317,10 +330,19 @@ namespace hc_UdpTool
 
         private void Server_ResultEvent(object sender, Network.UdpServer.ResultEventArgs e)
         {
+            (lstView.ItemsSource as ObservableCollection<Network.ListBoxInputStruct>).Add(new Network.ListBoxInputStruct()
+            {
+                Timestamp = DateTime.Now.ToString("HH:mm:ss.fff"),
+                IpSend = e.IPAddress,
+                PortList = txtRecevPort.Text,
+                Data = e.Data,
+                Length = e.ByteData.Length,
+            });
         }
 
         private void Server_ErrorMsgEvent(object sender, string e)
         {
+            Log.Add(e);
         }
 
         private void Server_ListReset()
