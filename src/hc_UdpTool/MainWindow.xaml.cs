@@ -17,6 +17,7 @@ namespace hc_UdpTool
         private void Window_Closing(object sender, CancelEventArgs e)
         {
             ucUdpListener.Dispose();
+            ucTcpListener.Dispose();
         }
     }
 }

@@ -29,6 +29,40 @@ namespace hc_UdpTool
         public UcTcpListener()
         {
             InitializeComponent();
+
+            brushBtnDefault = Brushes.LightGray;
+            brushBtnActive = Brushes.YellowGreen;
+            btnRecv_Start.Background = brushBtnDefault;
+
+            lstView.ItemsSource = new ObservableCollection<Network.ListBoxInputStruct>();
+
+            // 0.0.0.0 listens on every interface.
+            ComboBox_SelectNetworkInterfaceReceiv.Items.Add("0.0.0.0");
+            foreach (var networkInterface in Helper.NetworkInterfaceInfo.GetNetworkInterface().Where(item => item.IPv4 != string.Empty))
+                ComboBox_SelectNetworkInterfaceReceiv.Items.Add(networkInterface.IPv4);
+            ComboBox_SelectNetworkInterfaceReceiv.SelectedIndex = 0;
+
+            Radio_ASCII_Response.IsChecked = true;
+        }
+
+        /// <summary>
+        /// The reply bytes for the chosen format: ASCII the text, HEX its hex-digit pairs, File
+        /// the bytes of the file named in txtResponseFile. A reply that can't be made is logged
+        /// and left empty.
+        /// </summary>
+        private byte[] FormatResponse()
+        {
+            try
+            {
+                if (Radio_File_Response.IsChecked == true)
+                    return File.ReadAllBytes(txtResponseFile.Text);
+                return new Network.HexWay(Radio_HEX_Response.IsChecked != true).GetBytes(txtResponseTxt.Text);
+            }
+            catch (Exception ex)
+            {
+                Log.Add("reply can't be made: " + ex.Message);
+                return new byte[0];
+            }
         }
 
         /// <summary>
@@ -305,10 +339,19 @@ namespace hc_UdpTool
 
         private void Server_ResultEvent(object sender, Network.TcpServer.ResultEventArgs e)
         {
+            (lstView.ItemsSource as ObservableCollection<Network.ListBoxInputStruct>).Add(new Network.ListBoxInputStruct()
+            {
+                Timestamp = DateTime.Now.ToString("HH:mm:ss.fff"),
+                IpSend = e.IPAddress,
+                PortList = txtRecevPort.Text,
+                Data = e.Data,
+                Length = e.ByteData.Length,
+            });
         }
 
         private void Server_ErrorMsgEvent(object sender, string e)
         {
+            Log.Add(e);
         }
 
         private void Server_ListReset()
