@@ -28,7 +28,8 @@ namespace Network
     }
 
     /// <summary>
-    /// Listens on Port and passes on only datagrams from IpAddress whose length is exactly
+    /// After InitializeListener, reports every datagram on its socket as ResultEvent. Without it,
+    /// Start listens on Port and passes on only datagrams from IpAddress whose length is exactly
     /// BufferSize.
     /// </summary>
     class UdpServer : BaseUdpTcpServer, IProgress<UdpServer.ResultEventArgs>
