@@ -97,8 +97,8 @@ namespace hc_UdpTool
 
         /// <summary>
         /// Derives a main group's state from its middle groups. With no children it is left as is.
-        /// A single shared value is copied, except that a shared null becomes false. Differing
-        /// values give null.
+        /// A single shared value is copied, so middle groups that are all mixed leave it mixed.
+        /// Differing values give null.
         /// </summary>
         private void setCheckboxMiddleGroup(MainGroup group)
         {
@@ -111,10 +111,7 @@ namespace hc_UdpTool
                 case 1:
                     {
                         var value = group.ListMiddleGroup.Select(s2 => s2.IsChecked).Distinct().ToList().FirstOrDefault();
-                        if (value == null)
-                            group.IsChecked = false;
-                        else
-                            group.IsChecked = value;
+                        group.IsChecked = value;
                     }
                     break;
 
@@ -125,7 +122,8 @@ namespace hc_UdpTool
         }
 
         /// <summary>
-        /// Same rule as setCheckboxMiddleGroup, applied to a middle group's sub groups.
+        /// Same rule as setCheckboxMiddleGroup, applied to a middle group's sub groups, except that
+        /// a shared null (no sub group ticked yet) becomes false.
         /// </summary>
         private void setCheckboxSubGroup(MiddleGroup group)
         {

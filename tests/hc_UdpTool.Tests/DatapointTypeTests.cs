@@ -62,6 +62,22 @@ namespace UdpToolTests
         }
 
         [Fact]
+        public void KnxConvertData_DecodesSignedFloatAndPayloadValues()
+        {
+            // 2-byte floats: 0x0C1A is 21, 0x8A24 is -30.
+            Assert.Equal("21 °C", global::Knx.KnxConvertData.Data(Type("DPT_Value_Temp"), Telegram(0x0C, 0x1A)));
+            Assert.Equal("-30 °C", global::Knx.KnxConvertData.Data(Type("DPT_Value_Temp"), Telegram(0x8A, 0x24)));
+            Assert.Equal("-30 K", global::Knx.KnxConvertData.Data(Type("DPT_Value_Tempd"), Telegram(0x8A, 0x24)));
+            Assert.Equal("-30 °F", global::Knx.KnxConvertData.Data(Type("DPT_Value_Tempf"), Telegram(0x8A, 0x24)));
+
+            Assert.Equal("-2", global::Knx.KnxConvertData.Data(Type("DPT_Value_2_Count"), Telegram(0xFF, 0xFE)));
+            Assert.Equal("256 s", global::Knx.KnxConvertData.Data(Type("DPT_LongTimePeriod"), Telegram(0x00, 0x00, 0x01, 0x00)));
+            Assert.Equal("0 Ω", global::Knx.KnxConvertData.Data(Type("DPT_Value_DecimalFactor"), Telegram(0x00, 0x00, 0x00, 0x00)));
+            Assert.Equal("-2 l", global::Knx.KnxConvertData.Data(Type("DPT_FuelAmount"), Telegram(0xFF, 0xFE)));
+            Assert.Equal("0", global::Knx.KnxConvertData.Data(Type("DPT_FuelAmount"), new byte[0]));
+        }
+
+        [Fact]
         public void DPTChange_ReformatsTheSameBytes()
         {
             var data = new KnxFormatedData(Type("DPT_Switch"), Telegram(0x00, 0xFF));

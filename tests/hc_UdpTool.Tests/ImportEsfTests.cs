@@ -43,6 +43,11 @@ namespace UdpToolTests
             Assert.All(list, item => Assert.Equal("DPT-1.001", item.DataType));
             Assert.All(list, item => Assert.Equal("DPT_Switch", item.DataType2.Id));
 
+            // Each entry's type comes from its own marker.
+            list = Import("A..B..C⁃-1.0.1-DT:9 A..B..D⁃-1.0.2");
+            Assert.Equal("DPT_Switch_Control", list[0].DataType2.Id);
+            Assert.Equal("DPT_Switch", list[1].DataType2.Id);
+
             Assert.Empty(Import("no entries here"));
         }
 
@@ -66,12 +71,12 @@ namespace UdpToolTests
             Assert.All(floor.ListSubGroup, s => Assert.True(s.IsChecked));
             Assert.Equal(1, raised);
 
-            // One sub group unticked: its middle group becomes mixed; a main group whose only
-            // middle group is mixed turns false.
+            // One sub group unticked: its middle group becomes mixed, and so does a main group
+            // whose only middle group is mixed.
             floor.ListSubGroup[0].IsChecked = false;
             tree.SetCheckbox(floor.ListSubGroup[0]);
             Assert.Null(floor.IsChecked);
-            Assert.False(light.IsChecked);
+            Assert.Null(light.IsChecked);
 
             // Both unticked: the parents follow the one shared value.
             floor.ListSubGroup[1].IsChecked = false;

@@ -502,10 +502,10 @@ namespace hc_UdpTool.Knx
                         }
                     }
 
-                    // The type is searched in the whole file text against the narrowed list.
+                    // The type is searched in this entry's text against the narrowed list.
                     // Single throws if the chosen Id is missing from that list, and the outer
                     // catch then aborts the import.
-                    asseblerItem.DataType2 = FindEisType(fileData, types);
+                    asseblerItem.DataType2 = FindEisType(item, types);
 
                     // The subtype number of the type, e.g. 1 for DPT_Switch (1.001).
                     var dptText = asseblerItem.DataType2.Number;

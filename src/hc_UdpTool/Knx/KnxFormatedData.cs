@@ -83,7 +83,6 @@ namespace hc_UdpTool.Knx
                 return 0.01 * mantissa * (1 << exponent);
             }
 
-            // The reader starts at index 0 of the buffer, not at the value offset.
             using (var memStream = new MemoryStream(data))
             using (var reader = new BinaryReader(memStream))
             {
@@ -123,11 +122,8 @@ namespace hc_UdpTool.Knx
                         // "181 Grad".
                         return data.Length == 0L ? "0" : ((data[7] / 255.0) * 360.0).ToString("0.") + " Grad";
                     case "DPT_Value_2_Count":
-                        int num4 = data.Length >= 8
-                          ? (data[6] >= (byte)128
-                            ? ((((((int)data[6] << 8) + (int)data[7]) | (int)short.MinValue) << 16) | (((int)data[7] << 8) + (int)data[8]))
-                            : ((((int)data[6] << 8) + (int)data[7]) << 16) | (((int)data[7] << 8) + (int)data[8]))
-                          : (data.Length >= 7 ? (data[6] >= (byte)128 ? ((int)data[6] | (int)short.MinValue) : ((int)data[6] << 16) | (((int)data[7] << 8) + (int)data[8])) : ((int)data[6] << 8));
+                        // Signed 16-bit value from bytes 6 and 7.
+                        int num4 = data.Length >= 8 ? (int)(short)(((int)data[6] << 8) + (int)data[7]) : (data.Length >= 7 ? (int)(sbyte)data[6] : 0);
                         return (num4).ToString();
                     case "DPT_TimeDelay":
                         // Seconds from bytes 6 and 7, shown as zero-padded hh:mm:ss. Example: 3725
@@ -138,41 +134,32 @@ namespace hc_UdpTool.Knx
                         // Unsigned 16-bit value followed by a percent sign, with no scaling.
                         return data.Length == 0L ? "0" : ((uint)((data[6] << 8) | (int)data[7])).ToString() + "%";
                     case "DPT_Value_Temp":
-                        int num6 = ((int)data[6] << 8) + (int)data[7];
-                        // The 16-bit value is sign-extended by OR-ing with −65536 when bit 15 is
-                        // set, then multiplied by 0.01 as stored in a float. Example: 0xFF38
-                        // becomes −200, shown as −2 °C.
-                        return data.Length == 0L ? "0" : ((float)(((num6 & 32768) == 32768 ? (num6 | -65536) : num6) * 0.00999999977648258)).ToString() + " °C";
+                        // The 16-bit float, kept with its fraction. Example: 0x0C1A is shown as 21 °C.
+                        return data.Length == 0L ? "0" : ((float)Float_2_DDS_MD(data.Length)).ToString() + " °C";
                     case "DPT_Value_Tempd":
-                        int num7 = ((int)data[6] << 8) + (int)data[7];
-                        // Same sign extension and scale as the temperature case, but the cast to
-                        // uint drops the fractional part.
-                        return data.Length == 0L ? "0" : ((uint)(((num7 & 32768) == 32768 ? (num7 | -65536) : num7) * 0.00999999977648258)).ToString() + " K";
+                        // The same 16-bit float as the temperature case, but the cast to int drops
+                        // the fractional part.
+                        return data.Length == 0L ? "0" : ((int)Float_2_DDS_MD(data.Length)).ToString() + " K";
                     case "DPT_Value_Tempa":
-                        int num8 = ((int)data[6] << 8) + (int)data[7];
-                        return data.Length == 0L ? "0" : ((double)(((num8 & 32768) == 32768 ? (num8 | -65536) : num8) * 0.00999999977648258)).ToString("0.0##") + " m³/h";
+                        return data.Length == 0L ? "0" : Float_2_DDS_MD(data.Length).ToString("0.0##") + " K/h";
                     case "DPT_Value_Lux":
-                        // Every case that uses the 16-bit float casts the result to uint, so the
-                        // fraction is dropped. Example: 21.5 is shown as "21".
-                        return data.Length == 0L ? "0" : ((uint)Float_2_DDS_MD(data.Length)).ToString() + " Lux";
+                        // The cases below that use the 16-bit float cast the result to int, so the
+                        // fraction is dropped and the sign kept. Example: 21.5 is shown as "21".
+                        return data.Length == 0L ? "0" : ((int)Float_2_DDS_MD(data.Length)).ToString() + " Lux";
                     case "DPT_Value_Wsp":
-                        return data.Length == 0L ? "0" : ((uint)Float_2_DDS_MD(data.Length)).ToString() + " m/s";
+                        return data.Length == 0L ? "0" : ((int)Float_2_DDS_MD(data.Length)).ToString() + " m/s";
                     case "DPT_Value_Pres":
-                        int num9 = ((int)data[6] << 8) + (int)data[7];
-                        return data.Length == 0L ? "0" : ((((int)num9 & 32768) == 32768 ? (double)((int)num9 | -65536) : (double)num9)).ToString() + " Pa";
+                        return data.Length == 0L ? "0" : Float_2_DDS_MD(data.Length).ToString() + " Pa";
                     case "DPT_Power":
-                        // Unsigned 16-bit value × 0.01, divided by 1000. Example: 50000 gives 500
-                        // and is shown as 0.5 kW.
-                        return data.Length == 0L ? "0" : ((((double)(((int)data[6] << 8) + (int)data[7])) * 0.00999999977648258) / 1000.0).ToString() + " kW";
+                        return data.Length == 0L ? "0" : Float_2_DDS_MD(data.Length).ToString() + " kW";
                     case "DPT_Value_Volume_Flow":
-                        int num10 = ((int)data[6] << 8) + (int)data[7];
-                        return data.Length == 0L ? "0" : ((double)(((int)num10 & 32768) == 32768 ? num10 | -65536 : num10)).ToString() + " l/h";
+                        return data.Length == 0L ? "0" : Float_2_DDS_MD(data.Length).ToString() + " l/h";
                     case "DPT_Rain_Amount":
-                        return data.Length == 0L ? "0" : ((uint)Float_2_DDS_MD(data.Length)).ToString() + " l/m²";
+                        return data.Length == 0L ? "0" : ((int)Float_2_DDS_MD(data.Length)).ToString() + " l/m²";
                     case "DPT_Value_Tempf":
-                        return data.Length == 0L ? "0" : ((uint)Float_2_DDS_MD(data.Length)).ToString() + " °F";
+                        return data.Length == 0L ? "0" : ((int)Float_2_DDS_MD(data.Length)).ToString() + " °F";
                     case "DPT_Value_Wsp_kmh":
-                        return data.Length == 0L ? "0" : ((uint)Float_2_DDS_MD(data.Length)).ToString() + " Km/h";
+                        return data.Length == 0L ? "0" : ((int)Float_2_DDS_MD(data.Length)).ToString() + " Km/h";
                     case "DPT_Value_Lightquantity":
                         long num1 = (long)(((int)data[6] << 24) + ((int)data[7] << 16) + ((int)data[8] << 8) + (int)data[9]);
                         // Bytes 6–9 are combined big-endian into a 32-bit int, so 0xFFFFFFFF
@@ -180,10 +167,12 @@ namespace hc_UdpTool.Knx
                         return data.Length == 0L ? "0" : ((num1 >= -2147483648L ? num1 : num1 | -4294967296L)).ToString() + " Lux";
                     case "DPT_Value_DecimalFactor":
                         double num11 = (double)(((int)data[6] << 24) + ((int)data[7] << 16) + ((int)data[8] << 8) + (int)data[9]);
-                        return data.Length == 0L ? "0" : (uint.MaxValue - num11).ToString() + " Ω";
+                        return data.Length == 0L ? "0" : num11.ToString() + " Ω";
                     case "DPT_FuelAmount":
-                        double num12 = (double)(32 * (int)reader.ReadSByte() + (int)reader.ReadByte());
-                        return data.Length == 0L ? "0" : (uint)num12 + " l";
+                        // Signed 16-bit value from bytes 6 and 7.
+                        memStream.Position = 6;
+                        double num12 = data.Length < 8 ? 0 : (double)(256 * (int)reader.ReadSByte() + (int)reader.ReadByte());
+                        return data.Length == 0L ? "0" : (int)num12 + " l";
                     case "DPT_Value_4_Ucount":
                         // Keeps only the low four bits of byte 7. Example: 0x3C gives 12.
                         return data.Length == 0L ? "0" : ((data[7] & 15)).ToString();
@@ -217,27 +206,27 @@ namespace hc_UdpTool.Knx
                     case "DPT_Value_Time2":
                         return data.Length == 0L ? "0" : ((uint)(double)((double)((int)data[5] << 14) + (((int)data[6] << 6) + ((int)data[7] >> 2)) * 0.0625)).ToString() + "ms";
                     case "DPT_LongTimePeriod":
-                        long num20 = (long)(((int)data[5] << 24) + ((int)data[6] << 16) + ((int)data[7] << 8) + ((int)data[8] << 8 & (int)byte.MaxValue));
+                        long num20 = (long)(((int)data[6] << 24) + ((int)data[7] << 16) + ((int)data[8] << 8) + (int)data[9]);
                         return data.Length == 0L ? "0" : ((num20 >= -2147483648L ? num20 : num20 | -4294967296L)).ToString() + " s";
                     case "DPT_LongTime":
                         long num21 = (long)(((int)data[6] << 24) + ((int)data[7] << 16) + ((int)data[8] << 8) + (int)data[9]);
                         return data.Length == 0L ? "0" : ((num21 >= -2147483648L ? num21 : num21 | -4294967296L)).ToString() + " s";
                     case "DPT_Value_Acceleration":
-                        return data.Length == 0L ? "0" : ((uint)Float_2_DDS_MD(data.Length)).ToString() + " m²/s";
+                        return data.Length == 0L ? "0" : ((int)Float_2_DDS_MD(data.Length)).ToString() + " m²/s";
                     case "DPT_Value_Acceleration_Angular":
-                        return data.Length == 0L ? "0" : ((uint)Float_2_DDS_MD(data.Length)).ToString() + " rad²/s";
+                        return data.Length == 0L ? "0" : ((int)Float_2_DDS_MD(data.Length)).ToString() + " rad²/s";
                     case "DPT_Value_ActivationEnergy":
                         long num22 = (long)(((int)data[6] << 24) + ((int)data[7] << 16) + ((int)data[8] << 8) + (int)data[9]);
                         return data.Length == 0L ? "0" : ((num22 >= -2147483648L ? num22 : num22 | -4294967296L)).ToString() + " J/mol";
                     case "DPT_Value_Activity":
-                        return data.Length == 0L ? "0" : ((uint)Float_2_DDS_MD(data.Length)).ToString() + " s^-1";
+                        return data.Length == 0L ? "0" : ((int)Float_2_DDS_MD(data.Length)).ToString() + " s^-1";
 
                     case "DPT_Value_AirQuality":
-                        return data.Length == 0L ? "0" : ((uint)Float_2_DDS_MD(data.Length)).ToString() + " ppm";
+                        return data.Length == 0L ? "0" : ((int)Float_2_DDS_MD(data.Length)).ToString() + " ppm";
                     case "DPT_Value_AbsoluteHumidity":
-                        return data.Length == 0L ? "0" : ((uint)Float_2_DDS_MD(data.Length)).ToString() + " rho s^-1";
+                        return data.Length == 0L ? "0" : ((int)Float_2_DDS_MD(data.Length)).ToString() + " rho s^-1";
                     case "DPT_Value_Length":
-                        return data.Length == 0L ? "0" : ((uint)Float_2_DDS_MD(data.Length)).ToString() + " m";
+                        return data.Length == 0L ? "0" : ((int)Float_2_DDS_MD(data.Length)).ToString() + " m";
                     case "DPT_Value_Length_mm":
                         return data.Length == 0L ? "0" : ((int)data[7]).ToString() + " mm";
                     case "DPT_UElCurrentmA":
@@ -246,71 +235,71 @@ namespace hc_UdpTool.Knx
                         return data.Length == 0L ? "0" : ((int)data[7]).ToString() + " Cd";
                     case "DPT_Value_Current":
                         int num23 = ((int)data[6] << 8) + (int)data[7];
-                        return data.Length == 0L ? "0" : ((((int)num23 & 32768) == 32768 ? (double)((int)num23 | -65536) : (double)num23)).ToString() + " rad";
+                        return data.Length == 0L ? "0" : ((((int)num23 & 32768) == 32768 ? (double)((int)num23 | -65536) : (double)num23)).ToString() + " A";
                     case "DPT_Mass":
                         // Always "0", whatever the bytes are.
                         return "0";
                     case "DPT_Value_Neutron_flux":
-                        return data.Length == 0L ? "0" : ((uint)Float_2_DDS_MD(data.Length)).ToString() + " 1/m²/s";
+                        return data.Length == 0L ? "0" : ((int)Float_2_DDS_MD(data.Length)).ToString() + " 1/m²/s";
                     case "DPT_Value_Habitance":
-                        return data.Length == 0L ? "0" : ((uint)Float_2_DDS_MD(data.Length)).ToString() + " H";
+                        return data.Length == 0L ? "0" : ((int)Float_2_DDS_MD(data.Length)).ToString() + " H";
                     case "DPT_Value_Electric_charge":
-                        return data.Length == 0L ? "0" : ((uint)Float_2_DDS_MD(data.Length)).ToString() + " mm³/m";
+                        return data.Length == 0L ? "0" : ((int)Float_2_DDS_MD(data.Length)).ToString() + " mm³/m";
                     case "DPT_Value_Long_delta_timesec":
                         long num61 = (long)(((int)data[6] << 24) + ((int)data[7] << 16) + ((int)data[8] << 8) + (int)data[9]);
                         return data.Length == 0L ? "0" : ((num61 >= -2147483648L ? num61 : num61 | -4294967296L)).ToString() + " s";
                     case "DPT_Value_Volume_liquar_litre":
-                        return data.Length == 0L ? "0" : ((uint)Float_2_DDS_MD(data.Length)).ToString() + " mm³";
+                        return data.Length == 0L ? "0" : ((int)Float_2_DDS_MD(data.Length)).ToString() + " mm³";
                     case "DPT_AngleDeg":
-                        return data.Length == 0L ? "0" : ((uint)Float_2_DDS_MD(data.Length)).ToString() + " °";
+                        return data.Length == 0L ? "0" : ((int)Float_2_DDS_MD(data.Length)).ToString() + " °";
 
                     case "DPT_Value_Heat_Flow_Rateo":
-                        return data.Length == 0L ? "0" : ((uint)Float_2_DDS_MD(data.Length)).ToString() + " J/s";
+                        return data.Length == 0L ? "0" : ((int)Float_2_DDS_MD(data.Length)).ToString() + " J/s";
                     case "DPT_Value_Heat_Quantity":
-                        return data.Length == 0L ? "0" : ((uint)Float_2_DDS_MD(data.Length)).ToString() + " J";
+                        return data.Length == 0L ? "0" : ((int)Float_2_DDS_MD(data.Length)).ToString() + " J";
                     case "DPT_Value_Imitance":
-                        return data.Length == 0L ? "0" : ((uint)Float_2_DDS_MD(data.Length)).ToString() + " F";
+                        return data.Length == 0L ? "0" : ((int)Float_2_DDS_MD(data.Length)).ToString() + " F";
                     case "DPT_Value_Force":
-                        return data.Length == 0L ? "0" : ((uint)Float_2_DDS_MD(data.Length)).ToString() + " N";
+                        return data.Length == 0L ? "0" : ((int)Float_2_DDS_MD(data.Length)).ToString() + " N";
                     case "DPT_Absolute_ Temperature":
-                        return data.Length == 0L ? "0" : ((uint)Float_2_DDS_MD(data.Length)).ToString() + " K";
+                        return data.Length == 0L ? "0" : ((int)Float_2_DDS_MD(data.Length)).ToString() + " K";
 
                     case "DPT_Value_Stress":
-                        return data.Length == 0L ? "0" : ((uint)Float_2_DDS_MD(data.Length)).ToString() + " N/m²";
+                        return data.Length == 0L ? "0" : ((int)Float_2_DDS_MD(data.Length)).ToString() + " N/m²";
                     case "DPT_Value_Surface_Tension":
-                        return data.Length == 0L ? "0" : ((uint)Float_2_DDS_MD(data.Length)).ToString() + " N/m";
+                        return data.Length == 0L ? "0" : ((int)Float_2_DDS_MD(data.Length)).ToString() + " N/m";
                     case "DPT_Value_Common_Temperature_Coef":
-                        return data.Length == 0L ? "0" : ((uint)Float_2_DDS_MD(data.Length)).ToString() + " 1/K";
+                        return data.Length == 0L ? "0" : ((int)Float_2_DDS_MD(data.Length)).ToString() + " 1/K";
                     case "DPT_Value_Thermal_capacity":
-                        return data.Length == 0L ? "0" : ((uint)Float_2_DDS_MD(data.Length)).ToString() + " J/K";
+                        return data.Length == 0L ? "0" : ((int)Float_2_DDS_MD(data.Length)).ToString() + " J/K";
                     case "DPT_Value_Thermal_Conductivity":
-                        return data.Length == 0L ? "0" : ((uint)Float_2_DDS_MD(data.Length)).ToString() + " W/mK";
+                        return data.Length == 0L ? "0" : ((int)Float_2_DDS_MD(data.Length)).ToString() + " W/mK";
                     case "DPT_Value_ThermoelectricPower":
-                        return data.Length == 0L ? "0" : ((uint)Float_2_DDS_MD(data.Length)).ToString() + " V/K";
+                        return data.Length == 0L ? "0" : ((int)Float_2_DDS_MD(data.Length)).ToString() + " V/K";
                     case "DPT_Value_Flux_Density":
-                        return data.Length == 0L ? "0" : ((uint)Float_2_DDS_MD(data.Length)).ToString() + " Wb/m²";
+                        return data.Length == 0L ? "0" : ((int)Float_2_DDS_MD(data.Length)).ToString() + " Wb/m²";
                     case "DPT_Value_Dielectric_Flux_surface_Density":
-                        return data.Length == 0L ? "0" : ((uint)Float_2_DDS_MD(data.Length)).ToString() + " C/m²";
+                        return data.Length == 0L ? "0" : ((int)Float_2_DDS_MD(data.Length)).ToString() + " C/m²";
                     case "DPT_Value_Electric_Conductivity":
-                        return data.Length == 0L ? "0" : ((uint)Float_2_DDS_MD(data.Length)).ToString() + " S/m";
+                        return data.Length == 0L ? "0" : ((int)Float_2_DDS_MD(data.Length)).ToString() + " S/m";
                     case "DPT_Value_Electric_Voltage":
-                        return data.Length == 0L ? "0" : ((uint)Float_2_DDS_MD(data.Length)).ToString() + " V";
+                        return data.Length == 0L ? "0" : ((int)Float_2_DDS_MD(data.Length)).ToString() + " V";
                     case "DPT_Value_Electric_Field_Strength":
-                        return data.Length == 0L ? "0" : ((uint)Float_2_DDS_MD(data.Length)).ToString() + " V/m";
+                        return data.Length == 0L ? "0" : ((int)Float_2_DDS_MD(data.Length)).ToString() + " V/m";
                     case "DPT_Value_Electric_Flux":
-                        return data.Length == 0L ? "0" : ((uint)Float_2_DDS_MD(data.Length)).ToString() + " C";
+                        return data.Length == 0L ? "0" : ((int)Float_2_DDS_MD(data.Length)).ToString() + " C";
                     case "DPT_Value_Electric_Displacement":
-                        return data.Length == 0L ? "0" : ((uint)Float_2_DDS_MD(data.Length)).ToString() + " C/m²";
+                        return data.Length == 0L ? "0" : ((int)Float_2_DDS_MD(data.Length)).ToString() + " C/m²";
                     case "DPT_Value_Electric_Conductance":
-                        return data.Length == 0L ? "0" : ((uint)Float_2_DDS_MD(data.Length)).ToString() + " S";
+                        return data.Length == 0L ? "0" : ((int)Float_2_DDS_MD(data.Length)).ToString() + " S";
                     case "DPT_Value_Electrical_Resistance":
-                        return data.Length == 0L ? "0" : ((uint)Float_2_DDS_MD(data.Length)).ToString() + " Ω";
+                        return data.Length == 0L ? "0" : ((int)Float_2_DDS_MD(data.Length)).ToString() + " Ω";
                     case "DPT_Value_Electric_Charge_Density":
-                        return data.Length == 0L ? "0" : ((uint)Float_2_DDS_MD(data.Length)).ToString() + " C/m³";
+                        return data.Length == 0L ? "0" : ((int)Float_2_DDS_MD(data.Length)).ToString() + " C/m³";
                     case "DPT_Value_Energy_density":
-                        return data.Length == 0L ? "0" : ((uint)Float_2_DDS_MD(data.Length)).ToString() + " J/m³";
+                        return data.Length == 0L ? "0" : ((int)Float_2_DDS_MD(data.Length)).ToString() + " J/m³";
                     case "DPT_Value_Amount_of_substance":
-                        return data.Length == 0L ? "0" : ((uint)Float_2_DDS_MD(data.Length)).ToString() + "mol";
+                        return data.Length == 0L ? "0" : ((int)Float_2_DDS_MD(data.Length)).ToString() + "mol";
                     // Ids the import filters offer but this switch does not list, e.g. DPT_Bool,
                     // also end up here.
                     default:

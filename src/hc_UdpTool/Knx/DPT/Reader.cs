@@ -18,7 +18,8 @@ namespace hc_UdpTool.Knx.DPT
         {
             // DPT.xml is an embedded resource. If the resource name is not found, the stream is
             // null and XmlReader.Create throws.
-            var reader = XmlReader.Create(ReadResource("DPT.xml"));
+            using var stream = ReadResource("DPT.xml");
+            using var reader = XmlReader.Create(stream);
             return StructureUtil.ReadStructure<List<DatapointType>>("DPTs", reader, (item, name, text) =>
             {
                 // Only DatapointType elements become list entries. The result keeps only entries
@@ -54,7 +55,8 @@ namespace hc_UdpTool.Knx.DPT
         {
             // Items in Translation.xml are matched to types by Id. Ids that are not in the list
             // are ignored. SingleOrDefault throws if the list holds two types with the same Id.
-            var reader = XmlReader.Create(ReadResource("Translation.xml"));
+            using var stream = ReadResource("Translation.xml");
+            using var reader = XmlReader.Create(stream);
 
             StructureUtil.ReadStructure("Translation", reader, (obj, name, text) =>
             {
