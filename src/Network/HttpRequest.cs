@@ -15,7 +15,8 @@ namespace Network
 {
     /// <summary>
     /// Sends one GET or POST per call and hands the outcome to Receive on the context captured when
-    /// the call started. A failed or cancelled request raises no Receive at all.
+    /// the call started. A failed or cancelled request raises Receive with HttpStatusOk false,
+    /// StatusCode 0 and the reason as Response.
     /// </summary>
     internal class HttpRequest : IProgress<HttpRequest.ResultEventArgs>
     {
@@ -70,8 +71,8 @@ namespace Network
             progress.ProgressChanged += (sender, res) =>
             {
                 ResultEventArgs info = res as ResultEventArgs;
-                // A null result means the request threw or was cancelled, and it is dropped here.
-                // Receive fires only for completed responses, including non-2xx ones.
+                // Receive fires for completed responses, including non-2xx ones, and for requests
+                // that threw or were cancelled.
                 if (info != null)
                 {
                     Linq.UI.InvokeIfRequired(() =>
@@ -155,8 +156,8 @@ namespace Network
             }
             catch (Exception Ex)
             {
-                // Network errors, timeouts and cancellation all end here as a null report.
-                Result = null;
+                // Network errors, timeouts and cancellation all end here as a failed result.
+                Result = new ResultEventArgs() { HttpStatusOk = false, Response = Ex.Message };
                 progress.Report(Result);
                 return;
             }
@@ -241,7 +242,7 @@ namespace Network
             }
             catch (Exception Ex)
             {
-                Result = null;
+                Result = new ResultEventArgs() { HttpStatusOk = false, Response = Ex.Message };
                 progress.Report(Result);
                 return;
             }

@@ -50,23 +50,27 @@ namespace Network
 
         public void Stop()
         {
-            // Call only after a Send has started; until then source is null.
-            source.Cancel();
+            source?.Cancel();
         }
 
-        public void Send(string data)
+        public Task Send(string data)
         {
             byte[] sendBytes = Encoding.UTF8.GetBytes(data);
-            Send(sendBytes);
+            return Send(sendBytes);
         }
 
-        public void Send(byte[] data)
+        /// <summary>
+        /// The returned task ends with the loop, and carries its exception when sending fails.
+        /// </summary>
+        public Task Send(byte[] data)
         {
-            // Each Send replaces source, so Stop cancels only the most recently started loop.
-            // Earlier loops keep sending.
+            // Each Send stops the loop before it and replaces source, so Stop ends the one that is
+            // still sending.
+            source?.Cancel();
             source = new CancellationTokenSource();
 
             Task task = StartSender(data, this, source.Token);
+            return task;
         }
 
         /// <summary>
@@ -84,14 +88,15 @@ namespace Network
             }
         }
 
-        public void Send(string data, string ipAddress, int port)
+        public Task Send(string data, string ipAddress, int port)
         {
             byte[] sendBytes = Encoding.UTF8.GetBytes(data);
-            Send(sendBytes, ipAddress, port);
+            return Send(sendBytes, ipAddress, port);
         }
                 
-        public async void Send(byte[] data, string ipAddress, int port)
+        public async Task Send(byte[] data, string ipAddress, int port)
         {
+            source?.Cancel();
             source = new CancellationTokenSource();
 
             this.IpAddress = ipAddress;
@@ -109,17 +114,17 @@ namespace Network
                 return;
             }
 
-            UdpClient sender = new UdpClient();
+            using UdpClient sender = new UdpClient();
 
             // Binding to port 0 fixes the source address and lets the OS pick the source port.
             if (LocalIPAddress != "" && LocalIPAddress != null)
                 sender.Client.Bind(new IPEndPoint(IPAddress.Parse(LocalIPAddress), 0));
 
-            // Every local IPv4 address sets the multicast interface and TTL in turn. The last
-            // matching interface is the one that stays in effect.
+            // Every local IPv4 address, or only LocalIPAddress when one is set, sets the multicast
+            // interface and TTL in turn. The last matching interface is the one that stays in effect.
             foreach (var item in IPGlobalProperties.GetIPGlobalProperties().GetUnicastAddresses())
             {
-                if (item.Address.AddressFamily == AddressFamily.InterNetwork)
+                if (item.Address.AddressFamily == AddressFamily.InterNetwork && (LocalIPAddress == "" || LocalIPAddress == null || item.Address.ToString() == LocalIPAddress))
                 {
                     foreach (NetworkInterface networkInterface in NetworkInterface.GetAllNetworkInterfaces())
                     {
@@ -153,20 +158,20 @@ namespace Network
                 // delay plus one send to take effect.
                 if (token.IsCancellationRequested)
                 {
-                    Log(this, "Cancel Task");
+                    OnLog("Cancel Task");
                     break;
                 }
                 
-                // After ConfigureAwait(false), Receive and Log run off the UI thread. Both are
-                // invoked without a null check, so they need subscribers.
-                int bytes = await sender.SendAsync(data, data.Length, hostEndPoint).ConfigureAwait(false);
+                // The awaits keep the caller's context, so Receive and Log are raised on the thread
+                // that called Send.
+                int bytes = await sender.SendAsync(data, data.Length, hostEndPoint);
                 // Echoes the sent payload decoded as UTF-8, whatever SetEncoding holds.
-                Receive(this, Encoding.UTF8.GetString(data));
+                OnReceive(Encoding.UTF8.GetString(data));
                 // The number logged is the byte count returned by SendAsync, not a rate.
-                Log(this, string.Format("{0} Packet Send, Hz -> {1}",DateTime.Now.ToString("HH:mm:ss.fff"),bytes));
+                OnLog(string.Format("{0} Packet Send, Hz -> {1}",DateTime.Now.ToString("HH:mm:ss.fff"),bytes));
 
-                // Blocks the current pool thread for the one-second interval.
-                Task.Delay(1000).Wait();
+                // Waits out the one-second interval without blocking the thread.
+                await Task.Delay(1000);
             }
 
             sender.Close();
@@ -174,12 +179,12 @@ namespace Network
         }
 
         /// <summary>
-        /// One-shot send on a new client, with no local bind and no TTL. Being async void, its
-        /// exceptions cannot be awaited by the caller.
+        /// One-shot send on a new client, with no local bind and no TTL. A bad address or a failed
+        /// send faults the returned task.
         /// </summary>
-        public static async void SendData(string data, string IpAddress, int Port)
+        public static async Task SendData(string data, string IpAddress, int Port)
         {
-            UdpClient sender = new UdpClient();
+            using UdpClient sender = new UdpClient();
             IPEndPoint hostEndPoint = new IPEndPoint(IPAddress.Parse(IpAddress), Port);
 
             byte[] sendBytes = Encoding.UTF8.GetBytes(data);
@@ -190,9 +195,9 @@ namespace Network
             sender.Dispose();
         }
 
-        public static async void SendData(byte[] sendBytes, string IpAddress, int Port)
+        public static async Task SendData(byte[] sendBytes, string IpAddress, int Port)
         {
-            UdpClient sender = new UdpClient();
+            using UdpClient sender = new UdpClient();
             IPEndPoint hostEndPoint = new IPEndPoint(IPAddress.Parse(IpAddress), Port);
 
             int bytes = await sender.SendAsync(sendBytes, sendBytes.Length, hostEndPoint);

@@ -116,8 +116,7 @@ namespace Network
 
         public void Stop()
         {
-            // Call only after Start; until then source is null.
-            source.Cancel();
+            source?.Cancel();
             socket?.Close();
             socket = null;
         }
@@ -176,13 +175,16 @@ namespace Network
             }
 
             // Binds to any local address on Port. The constructor throws if the port is already
-            // taken.
-            var listener = new UdpClient(port);
+            // taken. The socket is released when the method ends, also by an exception.
+            using var listener = new UdpClient(port);
+            // A multicast address (224.0.0.0 to 239.255.255.255) is joined so its datagrams arrive.
+            if ((IPAddress.Parse(multicastAddress).GetAddressBytes()[0] & 0xF0) == 0xE0)
+                listener.JoinMulticastGroup(IPAddress.Parse(multicastAddress));
             while (true)
             {
                 if (token.IsCancellationRequested)
                 {
-                    Log(this, "Cancel Task");
+                    OnLog("Cancel Task");
                     break;
                 }
 
@@ -214,8 +216,7 @@ namespace Network
                 args.Data = Encoding.UTF8.GetString(receivedResults.Buffer);
                 args.IPAddress = receivedResults.RemoteEndPoint.Address.ToString();
 
-                // Receive is invoked without a null check, so it needs a subscriber.
-                Receive(this, args);
+                OnReceive(args);
             }
 
             listener.Close();

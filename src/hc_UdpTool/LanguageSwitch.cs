@@ -119,7 +119,7 @@ namespace hc_UdpTool
         {
             string txtTmp;
 
-            XmlReader reader = XmlReader.Create(path);
+            using XmlReader reader = XmlReader.Create(path);
 
             lang.Clear();
 

@@ -86,9 +86,9 @@ namespace hc_UdpTool
 
                 if (server == null)
                 {
-                    // Convert.ToInt32 throws FormatException on empty or non-numeric port text and
-                    // OverflowException beyond the int range.
-                    server = new Network.TcpServer(ComboBox_SelectNetworkInterfaceReceiv.Text, Convert.ToInt32(txtRecevPort.Text), FormatResponse());
+                    // Port text that is not a number gives -1, which RestartUdpServer refuses, so the
+                    // failure path below unlocks the inputs.
+                    server = new Network.TcpServer(ComboBox_SelectNetworkInterfaceReceiv.Text, int.TryParse(txtRecevPort.Text, out int listenPort) ? listenPort : -1, FormatResponse());
                     server.ResultEvent += new Network.TcpServer.ResultEventHandler(Server_ResultEvent);
                     server.ErrorMsgEvent += new Network.TcpServer.ErrorMsgHandler(Server_ErrorMsgEvent);
                     server.ListReset += new Network.BaseUdpTcpServer.EventListReset(Server_ListReset);
@@ -263,7 +263,7 @@ namespace hc_UdpTool
                 {
                     if (((TextBox)sender).Text.Split('.')[i].Length == 1)
                     {
-                        ((TextBox)sender).Text = ((TextBox)sender).Text.Replace(((TextBox)sender).Text.Split('.')[i], "0" + ((TextBox)sender).Text.Split('.')[i]);
+                        ((TextBox)sender).Text = string.Join(".", ((TextBox)sender).Text.Split('.').Select((part, index) => index == i ? "0" + part : part));
                     }
                 }
             }

@@ -73,9 +73,9 @@ namespace hc_UdpTool
 
                     ListenerParamSet param = new ListenerParamSet();
                     param.SourceAddress = ComboBox_SelectNetworkInterfaceReceiv.Text;
-                    // Convert.ToInt32 throws FormatException on empty or non-numeric port text and
-                    // OverflowException beyond the int range.
-                    param.ListenPort = Convert.ToInt32(txtRecevPort.Text);
+                    // Port text that is not a number gives -1, which InitializeListener refuses, so
+                    // the failure path below unlocks the inputs.
+                    param.ListenPort = int.TryParse(txtRecevPort.Text, out int listenPort) ? listenPort : -1;
                     // Only IsChecked == true enables multicast. An indeterminate (null) state
                     // counts as off.
                     param.MulticastEnable = CheckEnableMulticast.IsChecked == true;
@@ -294,7 +294,7 @@ namespace hc_UdpTool
                 {
                     if (((TextBox)sender).Text.Split('.')[i].Length == 1)
                     {
-                        ((TextBox)sender).Text = ((TextBox)sender).Text.Replace(((TextBox)sender).Text.Split('.')[i], "0" + ((TextBox)sender).Text.Split('.')[i]);
+                        ((TextBox)sender).Text = string.Join(".", ((TextBox)sender).Text.Split('.').Select((part, index) => index == i ? "0" + part : part));
                     }
                 }
             }

@@ -248,9 +248,10 @@ namespace hc_UdpTool
         {
             if (sender.GetType() == typeof(CheckBox) && Btn_Send1.Background == Brushes.YellowGreen)
             {
+                // Slot 1 is already sending, so ticking replay starts its timer.
                 if (((CheckBox)sender).IsChecked == true)
                 {
-                    Btn_Click_SenderSend(Btn_Send1, new RoutedEventArgs());
+                    timer1.Start();
                 }
             }
         }
@@ -288,8 +289,8 @@ namespace hc_UdpTool
         void ComboboxItemToASCIIandHEX(ComboBox combo, bool ToAscII)
         {
             int counter = combo.Items.Count;
-            if (1 >= counter)
-                counter = 1;
+            if (1 > counter)
+                return;
 
             for (; counter > 0; counter--)
             {
@@ -352,9 +353,10 @@ namespace hc_UdpTool
         {
             if (sender.GetType() == typeof(CheckBox) && Btn_Send1.Background == Brushes.YellowGreen)
             {
+                // Slot 1 is already sending, so ticking replay starts its timer.
                 if (((CheckBox)sender).IsChecked == true)
                 {
-                    Btn_Click_SenderSend(Btn_Send1, new RoutedEventArgs());
+                    timer1.Start();
                 }
             }
         }

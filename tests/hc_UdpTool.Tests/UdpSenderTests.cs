@@ -54,6 +54,30 @@ namespace UdpToolTests
         }
 
         [Fact]
+        public async Task SendData_SendsOnceAndFaultsOnABadAddress()
+        {
+            using (var receiver = new UdpClient(new IPEndPoint(IPAddress.Loopback, 0)))
+            {
+                var port = ((IPEndPoint)receiver.Client.LocalEndPoint).Port;
+
+                await Network.UdpSender.SendData("hello", "127.0.0.1", port);
+
+                Assert.Equal(Encoding.UTF8.GetBytes("hello"), (await receiver.ReceiveAsync().WaitAsync(TimeSpan.FromSeconds(5))).Buffer);
+                await Assert.ThrowsAsync<FormatException>(() => Network.UdpSender.SendData("hello", "no address", port));
+            }
+            // Stop before any Send has nothing to cancel.
+            new Network.UdpSender().Stop();
+        }
+
+        [Fact]
+        public void Validate_IpAddressTxt()
+        {
+            Assert.True(hc_UdpTool.Helper.Validate.IpAddressTxt("192.168.1.5"));
+            Assert.False(hc_UdpTool.Helper.Validate.IpAddressTxt("192.168.1.5 "));
+            Assert.False(hc_UdpTool.Helper.Validate.IpAddressTxt("192.168.1"));
+        }
+
+        [Fact]
         public void UserValue2IP_DropsPaddedZeros()
         {
             Assert.Equal("192.168.1.5", MyIP.UserValue2IP("192.168.01.05"));

@@ -63,6 +63,9 @@ namespace UdpToolTests
 
             // The port is free again.
             using (new UdpClient(new IPEndPoint(IPAddress.Loopback, port))) { }
+
+            // Stop before any Start has nothing to cancel.
+            new UdpServer("127.0.0.1").Stop();
         }
 
         [Fact]

@@ -11,7 +11,7 @@ namespace hc_UdpTool.Helper
         public static string OpenFolder(string oldFolder = "")
         {
             string strReturn;
-            System.Windows.Forms.FolderBrowserDialog fbd = new System.Windows.Forms.FolderBrowserDialog();
+            using System.Windows.Forms.FolderBrowserDialog fbd = new System.Windows.Forms.FolderBrowserDialog();
             fbd.ShowNewFolderButton = true;
             System.Windows.Forms.DialogResult ans = fbd.ShowDialog();
             if (ans == System.Windows.Forms.DialogResult.OK)

@@ -9,12 +9,12 @@ namespace hc_UdpTool.Helper
     class Validate
     {
         /// <summary>
-        /// Accepts only text that IPAddress parses as IPv4 or IPv6 and that contains exactly three
-        /// dots.
+        /// Accepts only text without spaces that IPAddress parses as IPv4 or IPv6 and that contains
+        /// exactly three dots.
         /// </summary>
         public static bool IpAddressTxt(string txt)
         {
-            return new[] { '.', ' ' }.All(a => txt.Contains(a))
+            return txt.Contains('.') && !txt.Contains(' ')
                    && IPAddress.TryParse(txt, out IPAddress _)
                    && ((IPAddress.Parse(txt).AddressFamily == System.Net.Sockets.AddressFamily.InterNetwork)
                    || IPAddress.Parse(txt).AddressFamily == System.Net.Sockets.AddressFamily.InterNetworkV6)
