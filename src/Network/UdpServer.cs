@@ -178,8 +178,9 @@ namespace Network
             // taken. The socket is released when the method ends, also by an exception.
             using var listener = new UdpClient(port);
             // A multicast address (224.0.0.0 to 239.255.255.255) is joined so its datagrams arrive.
-            if ((IPAddress.Parse(multicastAddress).GetAddressBytes()[0] & 0xF0) == 0xE0)
-                listener.JoinMulticastGroup(IPAddress.Parse(multicastAddress));
+            var multicast = IPAddress.Parse(multicastAddress);
+            if ((multicast.GetAddressBytes()[0] & 0xF0) == 0xE0)
+                listener.JoinMulticastGroup(multicast);
             while (true)
             {
                 if (token.IsCancellationRequested)
