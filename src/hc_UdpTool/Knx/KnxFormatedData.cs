@@ -96,210 +96,210 @@ namespace hc_UdpTool.Knx
                         return (data[7] == 1).ToString();
                     case "DPT_SceneInfo":
                         // Byte 7 as two upper-case hex digits, e.g. 10 gives "0x0A".
-                        return data.Length == 0L ? "0" : ("0x" + ((uint)data[7]).ToString("X2"));
+                        return data.Length == 0 ? "0" : ("0x" + data[7].ToString("X2"));
                     case "DPT_SceneControl":
-                        return data.Length != 0L ? ("0x" + ((uint)data[7]).ToString("X2")) : "";
+                        return data.Length != 0 ? ("0x" + data[7].ToString("X2")) : "";
                     case "DPT_Value_1_Ucount":
-                        return data.Length == 0L ? "0" : ((uint)data[7]).ToString();
+                        return data.Length == 0 ? "0" : data[7].ToString();
                     case "DPT_Value_Count":
                         // 16-bit two's complement. Example: 0xFFFE is 65534, which is at least
                         // 32768, so it is reinterpreted as the short −2.
-                        long num2 = (long)(ushort)(((int)data[6] << 8) + (int)data[7]);
-                        if (num2 >= 32768L)
+                        int count = (data[6] << 8) + data[7];
+                        if (count >= 32768)
                         {
-                            return ((short)(ushort)num2).ToString();
+                            return ((short)count).ToString();
                         }
                         else
                         {
-                            return num2.ToString();
+                            return count.ToString();
                         }
                     case "DPT_Scaling":
                         // Maps 0–255 onto 0–100 % and rounds to a whole number. Example: 128 gives
                         // 50.196, shown as "50%".
-                        return data.Length == 0L ? "0" : ((data[7] / 255.0) * 100.0).ToString("0.") + "%";
+                        return data.Length == 0 ? "0" : ((data[7] / 255.0) * 100.0).ToString("0.") + "%";
                     case "DPT_Angle":
                         // Maps 0–255 onto 0–360 and rounds. Example: 128 gives 180.7, shown as
                         // "181 Grad".
-                        return data.Length == 0L ? "0" : ((data[7] / 255.0) * 360.0).ToString("0.") + " Grad";
+                        return data.Length == 0 ? "0" : ((data[7] / 255.0) * 360.0).ToString("0.") + " Grad";
                     case "DPT_Value_2_Count":
                         // Signed 16-bit value from bytes 6 and 7.
-                        int num4 = data.Length >= 8 ? (int)(short)(((int)data[6] << 8) + (int)data[7]) : (data.Length >= 7 ? (int)(sbyte)data[6] : 0);
-                        return (num4).ToString();
+                        int signedCount = data.Length >= 8 ? (short)((data[6] << 8) + data[7]) : (data.Length >= 7 ? (sbyte)data[6] : 0);
+                        return signedCount.ToString();
                     case "DPT_TimeDelay":
                         // Seconds from bytes 6 and 7, shown as zero-padded hh:mm:ss. Example: 3725
                         // gives "01:02:05".
-                        uint num5 = data.Length >= 8 ? (uint)(((int)data[6] << 8) + (int)data[7]) : (data.Length >= 7 ? (uint)data[6] : 0U);
-                        return data.Length == 0L ? "0" : ((((int)num5 / 3600) < 10 ? "0" + ((int)num5 / 3600) : ((int)num5 / 3600).ToString()) + ":" + ((int)num5 / 60 % 60 < 10 ? "0" + ((int)num5 / 60 % 60) : ((int)num5 / 60 % 60).ToString()) + ":" + ((int)num5 % 60 < 10 ? "0" + ((int)num5 % 60) : ((int)num5 % 60).ToString()));
+                        int seconds = data.Length >= 8 ? (data[6] << 8) + data[7] : (data.Length >= 7 ? data[6] : 0);
+                        return data.Length == 0 ? "0" : (((seconds / 3600) < 10 ? "0" + (seconds / 3600) : (seconds / 3600).ToString()) + ":" + (seconds / 60 % 60 < 10 ? "0" + (seconds / 60 % 60) : (seconds / 60 % 60).ToString()) + ":" + (seconds % 60 < 10 ? "0" + (seconds % 60) : (seconds % 60).ToString()));
                     case "DPT_Percent_V16":
                         // Unsigned 16-bit value followed by a percent sign, with no scaling.
-                        return data.Length == 0L ? "0" : ((uint)((data[6] << 8) | (int)data[7])).ToString() + "%";
+                        return data.Length == 0 ? "0" : ((data[6] << 8) | data[7]).ToString() + "%";
                     case "DPT_Value_Temp":
                         // The 16-bit float, kept with its fraction. Example: 0x0C1A is shown as 21 °C.
-                        return data.Length == 0L ? "0" : ((float)Float_2_DDS_MD(data.Length)).ToString() + " °C";
+                        return data.Length == 0 ? "0" : ((float)Float_2_DDS_MD(data.Length)).ToString() + " °C";
                     case "DPT_Value_Tempd":
                         // The same 16-bit float as the temperature case, but the cast to int drops
                         // the fractional part.
-                        return data.Length == 0L ? "0" : ((int)Float_2_DDS_MD(data.Length)).ToString() + " K";
+                        return data.Length == 0 ? "0" : ((int)Float_2_DDS_MD(data.Length)).ToString() + " K";
                     case "DPT_Value_Tempa":
-                        return data.Length == 0L ? "0" : Float_2_DDS_MD(data.Length).ToString("0.0##") + " K/h";
+                        return data.Length == 0 ? "0" : Float_2_DDS_MD(data.Length).ToString("0.0##") + " K/h";
                     case "DPT_Value_Lux":
                         // The cases below that use the 16-bit float cast the result to int, so the
                         // fraction is dropped and the sign kept. Example: 21.5 is shown as "21".
-                        return data.Length == 0L ? "0" : ((int)Float_2_DDS_MD(data.Length)).ToString() + " Lux";
+                        return data.Length == 0 ? "0" : ((int)Float_2_DDS_MD(data.Length)).ToString() + " Lux";
                     case "DPT_Value_Wsp":
-                        return data.Length == 0L ? "0" : ((int)Float_2_DDS_MD(data.Length)).ToString() + " m/s";
+                        return data.Length == 0 ? "0" : ((int)Float_2_DDS_MD(data.Length)).ToString() + " m/s";
                     case "DPT_Value_Pres":
-                        return data.Length == 0L ? "0" : Float_2_DDS_MD(data.Length).ToString() + " Pa";
+                        return data.Length == 0 ? "0" : Float_2_DDS_MD(data.Length).ToString() + " Pa";
                     case "DPT_Power":
-                        return data.Length == 0L ? "0" : Float_2_DDS_MD(data.Length).ToString() + " kW";
+                        return data.Length == 0 ? "0" : Float_2_DDS_MD(data.Length).ToString() + " kW";
                     case "DPT_Value_Volume_Flow":
-                        return data.Length == 0L ? "0" : Float_2_DDS_MD(data.Length).ToString() + " l/h";
+                        return data.Length == 0 ? "0" : Float_2_DDS_MD(data.Length).ToString() + " l/h";
                     case "DPT_Rain_Amount":
-                        return data.Length == 0L ? "0" : ((int)Float_2_DDS_MD(data.Length)).ToString() + " l/m²";
+                        return data.Length == 0 ? "0" : ((int)Float_2_DDS_MD(data.Length)).ToString() + " l/m²";
                     case "DPT_Value_Tempf":
-                        return data.Length == 0L ? "0" : ((int)Float_2_DDS_MD(data.Length)).ToString() + " °F";
+                        return data.Length == 0 ? "0" : ((int)Float_2_DDS_MD(data.Length)).ToString() + " °F";
                     case "DPT_Value_Wsp_kmh":
-                        return data.Length == 0L ? "0" : ((int)Float_2_DDS_MD(data.Length)).ToString() + " Km/h";
+                        return data.Length == 0 ? "0" : ((int)Float_2_DDS_MD(data.Length)).ToString() + " Km/h";
                     case "DPT_Value_Lightquantity":
-                        long num1 = (long)(((int)data[6] << 24) + ((int)data[7] << 16) + ((int)data[8] << 8) + (int)data[9]);
+                        int lightQuantity = (data[6] << 24) + (data[7] << 16) + (data[8] << 8) + data[9];
                         // Bytes 6–9 are combined big-endian into a 32-bit int, so 0xFFFFFFFF
                         // prints as −1 and 0x00000064 as 100.
-                        return data.Length == 0L ? "0" : ((num1 >= -2147483648L ? num1 : num1 | -4294967296L)).ToString() + " Lux";
+                        return data.Length == 0 ? "0" : lightQuantity.ToString() + " Lux";
                     case "DPT_Value_DecimalFactor":
-                        double num11 = (double)(((int)data[6] << 24) + ((int)data[7] << 16) + ((int)data[8] << 8) + (int)data[9]);
-                        return data.Length == 0L ? "0" : num11.ToString() + " Ω";
+                        int decimalFactor = (data[6] << 24) + (data[7] << 16) + (data[8] << 8) + data[9];
+                        return data.Length == 0 ? "0" : decimalFactor.ToString() + " Ω";
                     case "DPT_FuelAmount":
                         // Signed 16-bit value from bytes 6 and 7.
                         memStream.Position = 6;
-                        double num12 = data.Length < 8 ? 0 : (double)(256 * (int)reader.ReadSByte() + (int)reader.ReadByte());
-                        return data.Length == 0L ? "0" : (int)num12 + " l";
+                        int fuelAmount = data.Length < 8 ? 0 : 256 * reader.ReadSByte() + reader.ReadByte();
+                        return data.Length == 0 ? "0" : fuelAmount + " l";
                     case "DPT_Value_4_Ucount":
                         // Keeps only the low four bits of byte 7. Example: 0x3C gives 12.
-                        return data.Length == 0L ? "0" : ((data[7] & 15)).ToString();
+                        return data.Length == 0 ? "0" : ((data[7] & 15)).ToString();
                     case "DPT_Tariff":
-                        return data.Length == 0L ? "0" : ((uint)data[7]).ToString();
+                        return data.Length == 0 ? "0" : data[7].ToString();
                     case "DPT_Volume":
-                        long num13 = (long)(((int)data[6] << 24) + ((int)data[7] << 16) + ((int)data[8] << 8) + (int)data[9]);
-                        return data.Length == 0L ? "0" : ((num13 >= -2147483648L ? num13 : num13 | -4294967296L)).ToString() + " l";
+                        int volume = (data[6] << 24) + (data[7] << 16) + (data[8] << 8) + data[9];
+                        return data.Length == 0 ? "0" : volume.ToString() + " l";
                     case "DPT_Value_Amplitude":
-                        double num14 = (double)(((int)data[6] << 8) + (int)data[7]);
-                        return data.Length == 0L ? "0" : ((uint)((((int)num14 & 32768) == 32768) ? (double)((int)num14 | -65536) : num14)).ToString();
+                        int amplitude = (data[6] << 8) + data[7];
+                        return data.Length == 0 ? "0" : ((uint)(((amplitude & 32768) == 32768) ? (double)(amplitude | -65536) : amplitude)).ToString();
                     case "DPT_Value_Power":
-                        long num15 = (long)(((int)data[6] << 24) + ((int)data[7] << 16) + ((int)data[8] << 8) + (int)data[9]);
-                        return data.Length == 0L ? "0" : ((num15 >= -2147483648L ? num15 : num15 | -4294967296L)).ToString() + " kW";
+                        int power = (data[6] << 24) + (data[7] << 16) + (data[8] << 8) + data[9];
+                        return data.Length == 0 ? "0" : power.ToString() + " kW";
                     case "DPT_Value_DeltaVolumeFlow":
-                        long num16 = (long)(((int)data[6] << 24) + ((int)data[7] << 16) + ((int)data[8] << 8) + (int)data[9]);
-                        return data.Length == 0L ? "0" : ((num16 >= -2147483648L ? num16 : num16 | -4294967296L)).ToString() + " l/h";
+                        int deltaVolumeFlow = (data[6] << 24) + (data[7] << 16) + (data[8] << 8) + data[9];
+                        return data.Length == 0 ? "0" : deltaVolumeFlow.ToString() + " l/h";
                     case "DPT_ActiveEnergy":
-                        long num17 = (long)(((int)data[6] << 24) + ((int)data[7] << 16) + ((int)data[8] << 8) + (int)data[9]);
-                        return data.Length == 0L ? "0" : ((num17 >= -2147483648L ? num17 : num17 | -4294967296L)).ToString() + " Wh";
+                        int activeEnergy = (data[6] << 24) + (data[7] << 16) + (data[8] << 8) + data[9];
+                        return data.Length == 0 ? "0" : activeEnergy.ToString() + " Wh";
                     case "DPT_ApparantEnergy":
-                        long num18 = (long)(((int)data[6] << 24) + ((int)data[7] << 16) + ((int)data[8] << 8) + (int)data[9]);
-                        return data.Length == 0L ? "0" : ((num18 >= -2147483648L ? num18 : num18 | -4294967296L)).ToString() + " VAh";
+                        int apparantEnergy = (data[6] << 24) + (data[7] << 16) + (data[8] << 8) + data[9];
+                        return data.Length == 0 ? "0" : apparantEnergy.ToString() + " VAh";
                     case "DPT_ReactiveEnergy":
-                        long num19 = (long)(((int)data[6] << 24) + ((int)data[7] << 16) + ((int)data[8] << 8) + (int)data[9]);
-                        return data.Length == 0L ? "0" : ((num19 >= -2147483648L ? num19 : num19 | -4294967296L)).ToString() + " VARh";
+                        int reactiveEnergy = (data[6] << 24) + (data[7] << 16) + (data[8] << 8) + data[9];
+                        return data.Length == 0 ? "0" : reactiveEnergy.ToString() + " VARh";
                     case "DPT_Value_Time1":
                         // Combines 14 bits as (byte6 << 6) + (byte7 >> 2). Example: byte6 = 1 and
                         // byte7 = 8 give 64 + 2 = 66 s.
-                        return data.Length == 0L ? "0" : ((uint)(double)(((int)data[6] << 6) + ((int)data[7] >> 2))).ToString() + " s";
+                        return data.Length == 0 ? "0" : ((data[6] << 6) + (data[7] >> 2)).ToString() + " s";
                     case "DPT_Value_Time2":
-                        return data.Length == 0L ? "0" : ((uint)(double)((double)((int)data[5] << 14) + (((int)data[6] << 6) + ((int)data[7] >> 2)) * 0.0625)).ToString() + "ms";
+                        return data.Length == 0 ? "0" : ((uint)((data[5] << 14) + ((data[6] << 6) + (data[7] >> 2)) * 0.0625)).ToString() + "ms";
                     case "DPT_LongTimePeriod":
-                        long num20 = (long)(((int)data[6] << 24) + ((int)data[7] << 16) + ((int)data[8] << 8) + (int)data[9]);
-                        return data.Length == 0L ? "0" : ((num20 >= -2147483648L ? num20 : num20 | -4294967296L)).ToString() + " s";
+                        int longTimePeriod = (data[6] << 24) + (data[7] << 16) + (data[8] << 8) + data[9];
+                        return data.Length == 0 ? "0" : longTimePeriod.ToString() + " s";
                     case "DPT_LongTime":
-                        long num21 = (long)(((int)data[6] << 24) + ((int)data[7] << 16) + ((int)data[8] << 8) + (int)data[9]);
-                        return data.Length == 0L ? "0" : ((num21 >= -2147483648L ? num21 : num21 | -4294967296L)).ToString() + " s";
+                        int longTime = (data[6] << 24) + (data[7] << 16) + (data[8] << 8) + data[9];
+                        return data.Length == 0 ? "0" : longTime.ToString() + " s";
                     case "DPT_Value_Acceleration":
-                        return data.Length == 0L ? "0" : ((int)Float_2_DDS_MD(data.Length)).ToString() + " m²/s";
+                        return data.Length == 0 ? "0" : ((int)Float_2_DDS_MD(data.Length)).ToString() + " m²/s";
                     case "DPT_Value_Acceleration_Angular":
-                        return data.Length == 0L ? "0" : ((int)Float_2_DDS_MD(data.Length)).ToString() + " rad²/s";
+                        return data.Length == 0 ? "0" : ((int)Float_2_DDS_MD(data.Length)).ToString() + " rad²/s";
                     case "DPT_Value_ActivationEnergy":
-                        long num22 = (long)(((int)data[6] << 24) + ((int)data[7] << 16) + ((int)data[8] << 8) + (int)data[9]);
-                        return data.Length == 0L ? "0" : ((num22 >= -2147483648L ? num22 : num22 | -4294967296L)).ToString() + " J/mol";
+                        int activationEnergy = (data[6] << 24) + (data[7] << 16) + (data[8] << 8) + data[9];
+                        return data.Length == 0 ? "0" : activationEnergy.ToString() + " J/mol";
                     case "DPT_Value_Activity":
-                        return data.Length == 0L ? "0" : ((int)Float_2_DDS_MD(data.Length)).ToString() + " s^-1";
+                        return data.Length == 0 ? "0" : ((int)Float_2_DDS_MD(data.Length)).ToString() + " s^-1";
 
                     case "DPT_Value_AirQuality":
-                        return data.Length == 0L ? "0" : ((int)Float_2_DDS_MD(data.Length)).ToString() + " ppm";
+                        return data.Length == 0 ? "0" : ((int)Float_2_DDS_MD(data.Length)).ToString() + " ppm";
                     case "DPT_Value_AbsoluteHumidity":
-                        return data.Length == 0L ? "0" : ((int)Float_2_DDS_MD(data.Length)).ToString() + " rho s^-1";
+                        return data.Length == 0 ? "0" : ((int)Float_2_DDS_MD(data.Length)).ToString() + " rho s^-1";
                     case "DPT_Value_Length":
-                        return data.Length == 0L ? "0" : ((int)Float_2_DDS_MD(data.Length)).ToString() + " m";
+                        return data.Length == 0 ? "0" : ((int)Float_2_DDS_MD(data.Length)).ToString() + " m";
                     case "DPT_Value_Length_mm":
-                        return data.Length == 0L ? "0" : ((int)data[7]).ToString() + " mm";
+                        return data.Length == 0 ? "0" : data[7].ToString() + " mm";
                     case "DPT_UElCurrentmA":
-                        return data.Length == 0L ? "0" : ((int)data[7]).ToString() + " mA";
+                        return data.Length == 0 ? "0" : data[7].ToString() + " mA";
                     case "DPT_Brightness":
-                        return data.Length == 0L ? "0" : ((int)data[7]).ToString() + " Cd";
+                        return data.Length == 0 ? "0" : data[7].ToString() + " Cd";
                     case "DPT_Value_Current":
-                        int num23 = ((int)data[6] << 8) + (int)data[7];
-                        return data.Length == 0L ? "0" : ((((int)num23 & 32768) == 32768 ? (double)((int)num23 | -65536) : (double)num23)).ToString() + " A";
+                        int current = (data[6] << 8) + data[7];
+                        return data.Length == 0 ? "0" : ((current & 32768) == 32768 ? (double)(current | -65536) : current).ToString() + " A";
                     case "DPT_Mass":
                         // Always "0", whatever the bytes are.
                         return "0";
                     case "DPT_Value_Neutron_flux":
-                        return data.Length == 0L ? "0" : ((int)Float_2_DDS_MD(data.Length)).ToString() + " 1/m²/s";
+                        return data.Length == 0 ? "0" : ((int)Float_2_DDS_MD(data.Length)).ToString() + " 1/m²/s";
                     case "DPT_Value_Habitance":
-                        return data.Length == 0L ? "0" : ((int)Float_2_DDS_MD(data.Length)).ToString() + " H";
+                        return data.Length == 0 ? "0" : ((int)Float_2_DDS_MD(data.Length)).ToString() + " H";
                     case "DPT_Value_Electric_charge":
-                        return data.Length == 0L ? "0" : ((int)Float_2_DDS_MD(data.Length)).ToString() + " mm³/m";
+                        return data.Length == 0 ? "0" : ((int)Float_2_DDS_MD(data.Length)).ToString() + " mm³/m";
                     case "DPT_Value_Long_delta_timesec":
-                        long num61 = (long)(((int)data[6] << 24) + ((int)data[7] << 16) + ((int)data[8] << 8) + (int)data[9]);
-                        return data.Length == 0L ? "0" : ((num61 >= -2147483648L ? num61 : num61 | -4294967296L)).ToString() + " s";
+                        int longDeltaTime = (data[6] << 24) + (data[7] << 16) + (data[8] << 8) + data[9];
+                        return data.Length == 0 ? "0" : longDeltaTime.ToString() + " s";
                     case "DPT_Value_Volume_liquar_litre":
-                        return data.Length == 0L ? "0" : ((int)Float_2_DDS_MD(data.Length)).ToString() + " mm³";
+                        return data.Length == 0 ? "0" : ((int)Float_2_DDS_MD(data.Length)).ToString() + " mm³";
                     case "DPT_AngleDeg":
-                        return data.Length == 0L ? "0" : ((int)Float_2_DDS_MD(data.Length)).ToString() + " °";
+                        return data.Length == 0 ? "0" : ((int)Float_2_DDS_MD(data.Length)).ToString() + " °";
 
                     case "DPT_Value_Heat_Flow_Rateo":
-                        return data.Length == 0L ? "0" : ((int)Float_2_DDS_MD(data.Length)).ToString() + " J/s";
+                        return data.Length == 0 ? "0" : ((int)Float_2_DDS_MD(data.Length)).ToString() + " J/s";
                     case "DPT_Value_Heat_Quantity":
-                        return data.Length == 0L ? "0" : ((int)Float_2_DDS_MD(data.Length)).ToString() + " J";
+                        return data.Length == 0 ? "0" : ((int)Float_2_DDS_MD(data.Length)).ToString() + " J";
                     case "DPT_Value_Imitance":
-                        return data.Length == 0L ? "0" : ((int)Float_2_DDS_MD(data.Length)).ToString() + " F";
+                        return data.Length == 0 ? "0" : ((int)Float_2_DDS_MD(data.Length)).ToString() + " F";
                     case "DPT_Value_Force":
-                        return data.Length == 0L ? "0" : ((int)Float_2_DDS_MD(data.Length)).ToString() + " N";
+                        return data.Length == 0 ? "0" : ((int)Float_2_DDS_MD(data.Length)).ToString() + " N";
                     case "DPT_Absolute_ Temperature":
-                        return data.Length == 0L ? "0" : ((int)Float_2_DDS_MD(data.Length)).ToString() + " K";
+                        return data.Length == 0 ? "0" : ((int)Float_2_DDS_MD(data.Length)).ToString() + " K";
 
                     case "DPT_Value_Stress":
-                        return data.Length == 0L ? "0" : ((int)Float_2_DDS_MD(data.Length)).ToString() + " N/m²";
+                        return data.Length == 0 ? "0" : ((int)Float_2_DDS_MD(data.Length)).ToString() + " N/m²";
                     case "DPT_Value_Surface_Tension":
-                        return data.Length == 0L ? "0" : ((int)Float_2_DDS_MD(data.Length)).ToString() + " N/m";
+                        return data.Length == 0 ? "0" : ((int)Float_2_DDS_MD(data.Length)).ToString() + " N/m";
                     case "DPT_Value_Common_Temperature_Coef":
-                        return data.Length == 0L ? "0" : ((int)Float_2_DDS_MD(data.Length)).ToString() + " 1/K";
+                        return data.Length == 0 ? "0" : ((int)Float_2_DDS_MD(data.Length)).ToString() + " 1/K";
                     case "DPT_Value_Thermal_capacity":
-                        return data.Length == 0L ? "0" : ((int)Float_2_DDS_MD(data.Length)).ToString() + " J/K";
+                        return data.Length == 0 ? "0" : ((int)Float_2_DDS_MD(data.Length)).ToString() + " J/K";
                     case "DPT_Value_Thermal_Conductivity":
-                        return data.Length == 0L ? "0" : ((int)Float_2_DDS_MD(data.Length)).ToString() + " W/mK";
+                        return data.Length == 0 ? "0" : ((int)Float_2_DDS_MD(data.Length)).ToString() + " W/mK";
                     case "DPT_Value_ThermoelectricPower":
-                        return data.Length == 0L ? "0" : ((int)Float_2_DDS_MD(data.Length)).ToString() + " V/K";
+                        return data.Length == 0 ? "0" : ((int)Float_2_DDS_MD(data.Length)).ToString() + " V/K";
                     case "DPT_Value_Flux_Density":
-                        return data.Length == 0L ? "0" : ((int)Float_2_DDS_MD(data.Length)).ToString() + " Wb/m²";
+                        return data.Length == 0 ? "0" : ((int)Float_2_DDS_MD(data.Length)).ToString() + " Wb/m²";
                     case "DPT_Value_Dielectric_Flux_surface_Density":
-                        return data.Length == 0L ? "0" : ((int)Float_2_DDS_MD(data.Length)).ToString() + " C/m²";
+                        return data.Length == 0 ? "0" : ((int)Float_2_DDS_MD(data.Length)).ToString() + " C/m²";
                     case "DPT_Value_Electric_Conductivity":
-                        return data.Length == 0L ? "0" : ((int)Float_2_DDS_MD(data.Length)).ToString() + " S/m";
+                        return data.Length == 0 ? "0" : ((int)Float_2_DDS_MD(data.Length)).ToString() + " S/m";
                     case "DPT_Value_Electric_Voltage":
-                        return data.Length == 0L ? "0" : ((int)Float_2_DDS_MD(data.Length)).ToString() + " V";
+                        return data.Length == 0 ? "0" : ((int)Float_2_DDS_MD(data.Length)).ToString() + " V";
                     case "DPT_Value_Electric_Field_Strength":
-                        return data.Length == 0L ? "0" : ((int)Float_2_DDS_MD(data.Length)).ToString() + " V/m";
+                        return data.Length == 0 ? "0" : ((int)Float_2_DDS_MD(data.Length)).ToString() + " V/m";
                     case "DPT_Value_Electric_Flux":
-                        return data.Length == 0L ? "0" : ((int)Float_2_DDS_MD(data.Length)).ToString() + " C";
+                        return data.Length == 0 ? "0" : ((int)Float_2_DDS_MD(data.Length)).ToString() + " C";
                     case "DPT_Value_Electric_Displacement":
-                        return data.Length == 0L ? "0" : ((int)Float_2_DDS_MD(data.Length)).ToString() + " C/m²";
+                        return data.Length == 0 ? "0" : ((int)Float_2_DDS_MD(data.Length)).ToString() + " C/m²";
                     case "DPT_Value_Electric_Conductance":
-                        return data.Length == 0L ? "0" : ((int)Float_2_DDS_MD(data.Length)).ToString() + " S";
+                        return data.Length == 0 ? "0" : ((int)Float_2_DDS_MD(data.Length)).ToString() + " S";
                     case "DPT_Value_Electrical_Resistance":
-                        return data.Length == 0L ? "0" : ((int)Float_2_DDS_MD(data.Length)).ToString() + " Ω";
+                        return data.Length == 0 ? "0" : ((int)Float_2_DDS_MD(data.Length)).ToString() + " Ω";
                     case "DPT_Value_Electric_Charge_Density":
-                        return data.Length == 0L ? "0" : ((int)Float_2_DDS_MD(data.Length)).ToString() + " C/m³";
+                        return data.Length == 0 ? "0" : ((int)Float_2_DDS_MD(data.Length)).ToString() + " C/m³";
                     case "DPT_Value_Energy_density":
-                        return data.Length == 0L ? "0" : ((int)Float_2_DDS_MD(data.Length)).ToString() + " J/m³";
+                        return data.Length == 0 ? "0" : ((int)Float_2_DDS_MD(data.Length)).ToString() + " J/m³";
                     case "DPT_Value_Amount_of_substance":
-                        return data.Length == 0L ? "0" : ((int)Float_2_DDS_MD(data.Length)).ToString() + "mol";
+                        return data.Length == 0 ? "0" : ((int)Float_2_DDS_MD(data.Length)).ToString() + "mol";
                     // Ids the import filters offer but this switch does not list, e.g. DPT_Bool,
                     // also end up here.
                     default:
