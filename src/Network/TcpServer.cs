@@ -45,7 +45,7 @@ namespace Network
         /// Opens the listening socket. False, with the reason raised as ErrorMsgEvent, when it
         /// can't be opened.
         /// </summary>
-        public bool RestartUdpServer()
+        public bool RestartTcpServer()
         {
             try
             {

@@ -86,7 +86,7 @@ namespace hc_UdpTool
 
                 if (server == null)
                 {
-                    // Port text that is not a number gives -1, which RestartUdpServer refuses, so the
+                    // Port text that is not a number gives -1, which RestartTcpServer refuses, so the
                     // failure path below unlocks the inputs.
                     server = new Network.TcpServer(ComboBox_SelectNetworkInterfaceReceiv.Text, int.TryParse(txtRecevPort.Text, out int listenPort) ? listenPort : -1, FormatResponse());
                     server.ResultEvent += new Network.TcpServer.ResultEventHandler(Server_ResultEvent);
@@ -95,7 +95,7 @@ namespace hc_UdpTool
 
                     // On failure the handlers are detached and the field cleared, so the next
                     // click builds a new server instead of reusing this one.
-                    if (server.RestartUdpServer() == false)//start to recv udp
+                    if (server.RestartTcpServer() == false)//start to recv tcp
                     {
                         Log.AddCl("can't start server on port" + txtRecevPort.Text);
                         MessageBox.Show("Can't open server on port " + txtRecevPort.Text, "Error", MessageBoxButton.OK, MessageBoxImage.Error);
@@ -112,7 +112,7 @@ namespace hc_UdpTool
                         return;
                     }
 
-                    // Start runs only after RestartUdpServer has reported success.
+                    // Start runs only after RestartTcpServer has reported success.
                     server.Start();
                     Log.AddCl("start server on port " + txtRecevPort.Text);
                 }

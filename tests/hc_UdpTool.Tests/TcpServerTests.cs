@@ -25,7 +25,7 @@ namespace UdpToolTests
             var results = new BlockingCollection<TcpServer.ResultEventArgs>();
             var server = new TcpServer("127.0.0.1", port, Encoding.UTF8.GetBytes("pong"));
             server.ResultEvent += (s, e) => results.Add(e);
-            Assert.True(server.RestartUdpServer());
+            Assert.True(server.RestartTcpServer());
             server.Start();
             try
             {
@@ -62,7 +62,7 @@ namespace UdpToolTests
         }
 
         [Fact]
-        public void RestartUdpServer_PortInUse_ReturnsFalseWithError()
+        public void RestartTcpServer_PortInUse_ReturnsFalseWithError()
         {
             var holder = new TcpListener(IPAddress.Loopback, 0);
             holder.Start();
@@ -72,7 +72,7 @@ namespace UdpToolTests
                 var server = new TcpServer("127.0.0.1", ((IPEndPoint)holder.LocalEndpoint).Port, new byte[0]);
                 server.ErrorMsgEvent += (s, e) => error = e;
 
-                Assert.False(server.RestartUdpServer());
+                Assert.False(server.RestartTcpServer());
                 Assert.NotNull(error);
             }
             finally
