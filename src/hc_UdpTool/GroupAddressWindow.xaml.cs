@@ -18,18 +18,18 @@ namespace hc_UdpTool
         {
             // GroupBy keeps the order in which keys first appear, so sorting first yields main
             // groups in name order. The same holds for the middle groups below.
-            var orderList = list.OrderBy(claim => claim.NameMainGroup).GroupBy(claim => claim.NameMainGroup).ToList();
+            var orderList = list.OrderBy(entry => entry.NameMainGroup).GroupBy(entry => entry.NameMainGroup).ToList();
 
             var listMainGroup = new System.Collections.ObjectModel.ObservableCollection<MainGroup>();
 
-            foreach (var claim in orderList)
+            foreach (var mainGroupEntries in orderList)
             {
                 var mainGroup = new MainGroup
                 {
-                    Name = claim.Key,
+                    Name = mainGroupEntries.Key,
                 };
 
-                var orderList2 = claim.OrderBy(claim2 => claim2.NameMiddleGroup).GroupBy(claim2 => claim2.NameMiddleGroup).ToList();
+                var orderList2 = mainGroupEntries.OrderBy(entry => entry.NameMiddleGroup).GroupBy(entry => entry.NameMiddleGroup).ToList();
 
                 foreach (var item in orderList2)
                 {
@@ -50,7 +50,7 @@ namespace hc_UdpTool
                 listMainGroup.Add(mainGroup);
             }
 
-            ListMainGroup = listMainGroup; ;
+            ListMainGroup = listMainGroup;
         }
 
         public System.Collections.ObjectModel.ObservableCollection<MainGroup> ListMainGroup

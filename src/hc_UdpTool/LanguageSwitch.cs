@@ -14,12 +14,12 @@ namespace hc_UdpTool
     /// </summary>
     public class LanguageSwitch
     {
-        string messageOut;
+        string _labeling;
         string _window;
         string _elementName;
         public string Window { get { return _window; } set { _window = value; } }
         public string ElementName { get { return _elementName; } set { _elementName = value; } }
-        public string Labeling { get { return messageOut; } set { messageOut = value; } }
+        public string Labeling { get { return _labeling; } set { _labeling = value; } }
 
         /// <summary>
         /// For a TextBlock, the text after the last ':' becomes the label, e.g. "Label: X: Y" gives

@@ -181,8 +181,8 @@ namespace hc_UdpTool.Knx
                         {
                             continue;
                         }
-                        var directionalty = str.Replace(".", ",");
-                        var newStr = directionalty.Split(new[] { '.' });
+                        var withCommas = str.Replace(".", ",");
+                        var newStr = withCommas.Split(new[] { '.' });
                         foreach (var s in newStr)
                         {
                             try
