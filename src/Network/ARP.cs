@@ -22,7 +22,7 @@ namespace Network
          int macAddrLen = macAddr.Length;
          // Only the first four address bytes are read, in the network order SendARP expects;
          // macAddrLen comes back holding the length actually written.
-         var oo = SendARP(BitConverter.ToInt32(ip.GetAddressBytes(), 0), 0, macAddr, ref macAddrLen);
+         SendARP(BitConverter.ToInt32(ip.GetAddressBytes(), 0), 0, macAddr, ref macAddrLen);
 
          for (int i = 0; i < macAddrLen; i++)
          {
