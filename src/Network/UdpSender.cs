@@ -189,7 +189,7 @@ namespace Network
 
             byte[] sendBytes = Encoding.UTF8.GetBytes(data);
             
-            int bytes = await sender.SendAsync(sendBytes, sendBytes.Length, hostEndPoint);
+            await sender.SendAsync(sendBytes, sendBytes.Length, hostEndPoint);
             
             sender.Close();
             sender.Dispose();
@@ -200,7 +200,7 @@ namespace Network
             using UdpClient sender = new UdpClient();
             IPEndPoint hostEndPoint = new IPEndPoint(IPAddress.Parse(IpAddress), Port);
 
-            int bytes = await sender.SendAsync(sendBytes, sendBytes.Length, hostEndPoint);
+            await sender.SendAsync(sendBytes, sendBytes.Length, hostEndPoint);
 
             sender.Close();
             sender.Dispose();
