@@ -32,12 +32,12 @@ namespace hc_UdpTool
             foreach (TextBlock block in FindVisualChildren<TextBlock>(ui))
             {
                 LanguageSwitch ls = new LanguageSwitch();
-                txt = ((TextBlock)block).Text.Split(':');
+                txt = block.Text.Split(':');
 
                 // Window is written out, but SetLanguage matches on ElementName alone, so element
                 // names must be unique across every control using the same list.
                 ls.Window = ui.GetType().ToString();
-                ls.ElementName = ((TextBlock)block).Name.ToString();
+                ls.ElementName = block.Name.ToString();
                 ls.Labeling = txt[txt.Length - 1].TrimStart(' ');
                 list.Add(ls);
 
@@ -45,7 +45,7 @@ namespace hc_UdpTool
                 {
                     ls = new LanguageSwitch();
                     ls.Window = ui.GetType().ToString();
-                    ls.ElementName = ((TextBlock)block).Name.ToString() + "_KO";
+                    ls.ElementName = block.Name.ToString() + "_KO";
                     ls.Labeling = txt[txt.Length - 2].TrimStart(' ');
                     list.Add(ls);
                 }
@@ -56,10 +56,10 @@ namespace hc_UdpTool
                 LanguageSwitch ls = new LanguageSwitch();
 
                 ls.Window = ui.GetType().ToString();
-                ls.ElementName = ((TextBox)block).Name.ToString();
+                ls.ElementName = block.Name.ToString();
                 // ToolTip.ToString() throws NullReferenceException when the tooltip is unset.
                 // Every TextBox and Label in the tree needs one.
-                ls.Labeling = ((TextBox)block).ToolTip.ToString();
+                ls.Labeling = block.ToolTip.ToString();
                 list.Add(ls);
             }
 
@@ -68,8 +68,8 @@ namespace hc_UdpTool
                 LanguageSwitch ls = new LanguageSwitch();
 
                 ls.Window = ui.GetType().ToString();
-                ls.ElementName = ((Label)block).Name.ToString();
-                ls.Labeling = ((Label)block).ToolTip.ToString();
+                ls.ElementName = block.Name.ToString();
+                ls.Labeling = block.ToolTip.ToString();
                 list.Add(ls);
             }
         }
@@ -164,7 +164,7 @@ namespace hc_UdpTool
                         if (block.Name.ToString() == item.ElementName)
                         {
                             string[] txt;
-                            txt = ((TextBlock)block).Text.Split(':');
+                            txt = block.Text.Split(':');
                             block.Text = txt[0] + ": " + item.Labeling;
                             break;
                         }

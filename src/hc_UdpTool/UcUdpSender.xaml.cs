@@ -198,7 +198,7 @@ namespace hc_UdpTool
             try
             {
                 this.udpsender.Send(sendtxt, new Network.HexWay(LastInputFormat == InputFormat.ASCII), txt_Sender_IPAddress.Text, txt_Sender_Port.Text,
-                    this.ComboBox_SelectNetworkInterfaceSend.SelectedIndex == 0 ? (Network.NetworkInterfaceItem)null : (Network.NetworkInterfaceItem)this.ComboBox_SelectNetworkInterfaceSend.SelectedItem);
+                    this.ComboBox_SelectNetworkInterfaceSend.SelectedIndex == 0 ? null : (Network.NetworkInterfaceItem)this.ComboBox_SelectNetworkInterfaceSend.SelectedItem);
             }
             catch (Exception ex)
             {
