@@ -173,9 +173,6 @@ namespace Network
                 // Waits out the one-second interval without blocking the thread.
                 await Task.Delay(1000);
             }
-
-            sender.Close();
-            sender.Dispose();
         }
 
         /// <summary>
@@ -190,9 +187,6 @@ namespace Network
             byte[] sendBytes = Encoding.UTF8.GetBytes(data);
             
             await sender.SendAsync(sendBytes, sendBytes.Length, hostEndPoint);
-            
-            sender.Close();
-            sender.Dispose();
         }
 
         public static async Task SendData(byte[] sendBytes, string IpAddress, int Port)
@@ -201,9 +195,6 @@ namespace Network
             IPEndPoint hostEndPoint = new IPEndPoint(IPAddress.Parse(IpAddress), Port);
 
             await sender.SendAsync(sendBytes, sendBytes.Length, hostEndPoint);
-
-            sender.Close();
-            sender.Dispose();
         }
 
         public static bool isValid(string ip)

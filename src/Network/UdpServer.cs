@@ -219,9 +219,6 @@ namespace Network
 
                 OnReceive(args);
             }
-
-            listener.Close();
-            listener.Dispose();
         }
 
         public static bool isValid(string ip)
